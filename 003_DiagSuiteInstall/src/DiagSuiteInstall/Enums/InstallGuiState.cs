@@ -1,0 +1,9 @@
+namespace DiagSuiteInstall.Enums
+{
+    public enum InstallGuiState
+    {
+        SelectingInstallType,
+        ShowingServerInstallOptions,
+        Executing
+    }
+}

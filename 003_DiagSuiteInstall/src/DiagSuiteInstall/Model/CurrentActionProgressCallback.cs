@@ -1,0 +1,4 @@
+namespace DiagSuiteInstall.Model
+{
+    public delegate void CurrentActionProgressCallback(string actionName, double? progress);
+}

@@ -1,0 +1,4 @@
+namespace DiagSuiteInstall.Model
+{
+    public delegate void OverallProgressCallback(double? progress);
+}

@@ -1,0 +1,15 @@
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace NetFwTypeLib
+{
+    [ComImport]
+    [Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
+    [TypeIdentifier]
+    public interface INetFwRules : IEnumerable
+    {
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(2)]
+        void Add([In, MarshalAs(UnmanagedType.Interface)] INetFwRule rule);
+    }
+}
