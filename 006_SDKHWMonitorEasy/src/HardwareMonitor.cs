@@ -153,6 +153,16 @@ namespace SDK.HWMonitorEasy
 				return;
 			}
 
+			// Components release their native handles before the library that issued them.
+			if (disposing)
+			{
+				CPUs.ForEach(cpu => cpu.Dispose());
+				GPUs.ForEach(gpu => gpu.Dispose());
+				SQX.ForEach(sqx => sqx.Dispose());
+				Vision.ForEach(vision => vision.Dispose());
+				Chassis.ForEach(chassis => chassis.Dispose());
+			}
+
 			HWMonitorAPI.Dispose();
 			disposed = true;
 		}

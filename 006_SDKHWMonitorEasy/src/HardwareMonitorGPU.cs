@@ -70,14 +70,9 @@ namespace SDK.HWMonitorEasy
 
 		public HardwareMonitorPCILocation GetLocation()
 		{
-			// The low 16 bits of CardHandle are split into PCI bus (bits 8 to 15), device (bits 3
-			// to 7) and function (bits 0 to 2). For 0x0A1B this gives bus 10, device 3, function
-			// 3. Each line reads Current again, so three native queries are made.
-			int bus = (CardHandle.Current & 0xffff) >> 8;
-			int device = ((CardHandle.Current & 0xffff) >> 3) & 0x1f;
-			int function = (CardHandle.Current & 0xffff) & 0x7;
-
-			return new HardwareMonitorPCILocation(bus, device, function);
+			// CardHandle is null when the card handle parameter is unsupported; the location then
+			// matches no PCI bus.
+			return HardwareMonitorPCILocation.FromCardHandle(CardHandle);
 		}
 
 		public override bool IsParameterSupported(GpuParameter param)
