@@ -193,7 +193,7 @@ namespace DisplayInfo.Controls
         case DisplayPowerLevel.EnergySaving_Maximum:
           return GetString("EnergySaving_MaximumPowerLevelText");
 
-        case DisplayPowerLevel.EnergySaving_AutomaticEco:
+        case DisplayPowerLevel.EnergySaving_Automatic:
           return GetString("EnergySaving_AutomaticEcoPowerLevelText");
 
         case DisplayPowerLevel.EnergySaving_ScreenOff:

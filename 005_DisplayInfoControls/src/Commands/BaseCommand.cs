@@ -83,10 +83,9 @@ namespace DisplayInfo.Controls.Commands
         /// <inheritdoc />
         public sealed override bool CanExecute(object parameter)
         {
-            // When acceptsNull is true a null parameter still fails the `is T` test that follows,
-            // so it still returns false, even for reference T.
-            if (!_acceptsNull && parameter == null)
-                return false;
+            // A null parameter is passed on as default(T) when accepted.
+            if (parameter == null)
+                return _acceptsNull && CanExecute(default(T));
             // A non-null value of the wrong type always gives false. The typed overload only sees
             // a successfully cast T.
             return parameter is T && CanExecute((T)parameter);
@@ -104,10 +103,14 @@ namespace DisplayInfo.Controls.Commands
         /// <inheritdoc />
         public sealed override void Execute(object parameter)
         {
-            // This mirrors CanExecute. Null or wrongly typed parameters are ignored without
-            // running anything and without raising an error.
-            if (!_acceptsNull && parameter == null)
+            // This mirrors CanExecute. Wrongly typed (or unaccepted null) parameters are ignored
+            // without running anything and without raising an error.
+            if (parameter == null)
+            {
+                if (_acceptsNull)
+                    Execute(default(T));
                 return;
+            }
             if (parameter is T)
                 Execute((T)parameter);
         }
