@@ -110,6 +110,7 @@ namespace DisplayInfo.Protocols.Connections
             this.ThrowIfDisposed();
             WithLock(() =>
             {
+                Logger.TraceBytes(PortName, "sent", new[] { value }, 0, 1);
                 _serialPort.Write(new byte[] { value }, 0, 1);
             });
         }
@@ -120,7 +121,9 @@ namespace DisplayInfo.Protocols.Connections
             return WithLock(() =>
             {
                 // Any end-of-stream result of -1 would become 255 after this cast.
-                return (byte)_serialPort.ReadByte();
+                var value = (byte)_serialPort.ReadByte();
+                Logger.TraceBytes(PortName, "received", new[] { value }, 0, 1);
+                return value;
             });
         }
 
@@ -129,6 +132,7 @@ namespace DisplayInfo.Protocols.Connections
             this.ThrowIfDisposed();
             WithLock(() =>
             {
+                Logger.TraceBytes(PortName, "sent", data, index, length);
                 _serialPort.Write(data, index, length);
             });
         }
@@ -138,7 +142,9 @@ namespace DisplayInfo.Protocols.Connections
             this.ThrowIfDisposed();
             return WithLock(() =>
             {
-                return _serialPort.Read(data, index, length);
+                var count = _serialPort.Read(data, index, length);
+                Logger.TraceBytes(PortName, "received", data, index, count);
+                return count;
             });
         }
 

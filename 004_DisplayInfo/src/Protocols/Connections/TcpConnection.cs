@@ -126,6 +126,7 @@ namespace DisplayInfo.Protocols.Connections
             this.ThrowIfDisposed();
             WithLock(() =>
             {
+                Logger.TraceBytes(RemoteHost + ":" + RemotePort, "sent", new[] { value }, 0, 1);
                 _tcpStream.WriteByte(value);
             });
         }
@@ -136,7 +137,9 @@ namespace DisplayInfo.Protocols.Connections
             return WithLock(() =>
                 {
                     // A closed stream returns -1, which this cast turns into 255.
-                    return (byte)_tcpStream.ReadByte();
+                    var value = (byte)_tcpStream.ReadByte();
+                    Logger.TraceBytes(RemoteHost + ":" + RemotePort, "received", new[] { value }, 0, 1);
+                    return value;
                 });
         }
 
@@ -145,6 +148,7 @@ namespace DisplayInfo.Protocols.Connections
             this.ThrowIfDisposed();
             WithLock(() =>
             {
+                Logger.TraceBytes(RemoteHost + ":" + RemotePort, "sent", data, index, length);
                 _tcpStream.Write(data, index, length);
             });
         }
@@ -154,7 +158,9 @@ namespace DisplayInfo.Protocols.Connections
             this.ThrowIfDisposed();
             return WithLock(() =>
             {
-                return _tcpStream.Read(data, index, length);
+                var count = _tcpStream.Read(data, index, length);
+                Logger.TraceBytes(RemoteHost + ":" + RemotePort, "received", data, index, count);
+                return count;
             });
         }
 

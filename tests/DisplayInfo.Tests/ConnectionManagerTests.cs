@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DisplayInfo.Protocols.Connections;
+using DisplayInfo.Protocols.Implementations;
+using Xunit;
+
+namespace DisplayInfo.Tests
+{
+    public class ConnectionManagerTests
+    {
+        [Fact]
+        public void OneLinkIsSharedPerAddressAndClosedAfterTheLastRelease()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var trace = new StringWriter();
+            var traceListener = new TextWriterTraceListener(trace);
+            Trace.Listeners.Add(traceListener);
+            Logger.TraceMessages = true;
+            try
+            {
+                using (var manager = new ConnectionManager())
+                {
+                    var first = manager.AquireTcpClient("127.0.0.1", port);
+                    var second = manager.AquireTcpClient("localhost", port);
+                    Assert.Same(first, second);
+
+                    Assert.True(first.Connect());
+                    using (var peer = listener.AcceptTcpClient())
+                    {
+                        first.Write(new byte[] { 0x41, 0x42 }, 0, 2);
+                        Assert.Equal(0x41, peer.GetStream().ReadByte());
+                        Assert.Contains($"127.0.0.1:{port} sent 41 42", trace.ToString());
+
+                        manager.Release(second);
+                        Assert.True(first.IsConnected);
+                        manager.Release(first);
+                        Assert.Throws<ObjectDisposedException>(() => first.IsConnected);
+                        Assert.NotSame(first, manager.AquireTcpClient("localhost", port));
+                    }
+                }
+            }
+            finally
+            {
+                Logger.TraceMessages = false;
+                Trace.Listeners.Remove(traceListener);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void AFailingLinkIsReportedAsTheDisplaysConnectionLost()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            using (var manager = new ConnectionManager())
+            using (var display = new LinkedDisplay(manager.AquireTcpClient("127.0.0.1", port)))
+            using (var lost = new ManualResetEventSlim())
+            {
+                display.ConnectionLost += (s, e) => lost.Set();
+                Assert.ThrowsAny<SocketException>(() => display.Link.Connect());
+                Assert.True(lost.Wait(TimeSpan.FromSeconds(5)));
+            }
+        }
+
+        private sealed class LinkedDisplay : BaseDisplay
+        {
+            public LinkedDisplay(IConnection connection)
+                : base(connection)
+            { }
+
+            public IConnection Link => Connection;
+
+            public override DisplayType DisplayType => DisplayType.Lcd;
+        }
+    }
+}
