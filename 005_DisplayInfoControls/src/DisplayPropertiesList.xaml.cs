@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using DisplayInfo.Controls.ViewModels;
+using DisplayInfo.Resources;
 using JetBrains.Annotations;
 
 namespace DisplayInfo.Controls
@@ -61,9 +62,15 @@ namespace DisplayInfo.Controls
     public static readonly DependencyProperty ApplyButtonToolTipProperty = DependencyProperty.Register("ApplyButtonToolTip", typeof(object), typeof(DisplayPropertiesList));
 
     /// <summary>
-    /// This runs in the static initializer, so Application.Current must exist and must hold a
-    /// "DefaultPropertyTemplate" resource before this type is first used. Otherwise FindResource
-    /// throws and the type cannot be initialized.
+    /// The library's templates (DefaultPropertyTemplate and one per property view model) join the
+    /// application's resources here, before PropertyTemplateProperty looks the default up. A
+    /// DefaultPropertyTemplate of the application's own takes precedence over the merged one.
+    /// </summary>
+    private static readonly ResourceDictionary PropertyTemplates = MergeIntoApplicationResources(new DisplayPropertyTemplates());
+
+    /// <summary>
+    /// This runs in the static initializer, so Application.Current must exist before this type is
+    /// first used. Otherwise the type cannot be initialized.
     /// </summary>
     public static readonly DependencyProperty PropertyTemplateProperty = DependencyProperty.Register("PropertyTemplate", typeof(DataTemplate), typeof(DisplayPropertiesList), new PropertyMetadata(Application.Current.FindResource("DefaultPropertyTemplate")));
 
@@ -294,6 +301,13 @@ namespace DisplayInfo.Controls
       }
     }
 
+    private static ResourceDictionary MergeIntoApplicationResources(ResourceDictionary dictionary)
+    {
+      Application.Current.Resources.MergedDictionaries.Add(dictionary);
+
+      return dictionary;
+    }
+
     /// <summary>
     /// By default, manufacturer, model and serial number are shown, none of them with a read-only
     /// alternative.
@@ -354,6 +368,8 @@ namespace DisplayInfo.Controls
       DataModel?.Dispose();
 
       DataModel = newContext;
+
+      PropertiesView.DataContext = newContext;
 
       newContext?.EnableProperties(PropertiesList);
 

@@ -31,7 +31,7 @@ namespace DisplayInfo.Controls.ViewModels
             // This runs while _infoType still holds its default value, so the property list built
             // here is for that type and not necessarily for Tcp.
             UpdateProtocolSpecificProperties();
-            _infoType = ConnectionInfoType.Tcp;
+            _infoType = ConnectionInfoType.TcpIp;
 
             _tcpHost = "192.168.100.39";
             _tcpPort = (ushort)15102;
@@ -165,7 +165,7 @@ namespace DisplayInfo.Controls.ViewModels
         /// </summary>
         private TcpDisplayConnectionInfo RebuildTcpConnectionInfo()
         {
-            if (_infoType != ConnectionInfoType.Tcp)
+            if (_infoType != ConnectionInfoType.TcpIp)
                 return null;
 
             // A null or empty host gives null connection info, and the caller receives the
@@ -348,7 +348,7 @@ namespace DisplayInfo.Controls.ViewModels
         private void RebuildConnectionInfo()
         {
             DisplayConnectionInfo connectionInfo = null;
-            if (_infoType == ConnectionInfoType.Tcp)
+            if (_infoType == ConnectionInfoType.TcpIp)
                 connectionInfo = RebuildTcpConnectionInfo();
             else if (_infoType == ConnectionInfoType.Serial)
                 connectionInfo = RebuildSerialConnectionInfo();
