@@ -1,6 +1,6 @@
 using System;
 using System.ServiceModel;
-using Diagnostics.Shared.ViewModel;
+using DisplayInfo.Controls.ViewModels;
 
 namespace Diagnostics.ViewModels
 {

@@ -5,7 +5,7 @@ using Diagnostics.Resources;
 using Diagnostics.Sdk.Alarms;
 using Diagnostics.Shared.Navigation;
 using Diagnostics.Shared.Services;
-using Diagnostics.Shared.ViewModel;
+using DisplayInfo.Controls.ViewModels;
 using Diagnostics.Model.Snapshots;
 
 namespace Diagnostics.ViewModels

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Diagnostics.Sdk.Validation;
-using Diagnostics.Shared.Commands;
+using DisplayInfo.Controls.Commands;
 using Diagnostics.Shared.Services;
 using Diagnostics.Shared.Validation.Rules;
-using Diagnostics.Shared.ViewModel;
+using DisplayInfo.Controls.ViewModels;
 
 namespace Diagnostics.ViewModels
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using Diagnostics.Model.Exporter;
 using Diagnostics.Model.Snapshots;
 using Diagnostics.Sdk.Validation;
-using Diagnostics.Shared.Commands;
+using DisplayInfo.Controls.Commands;
 using Diagnostics.Shared.Model.SnapshotComparison;
 using Diagnostics.Shared.Navigation;
 using Diagnostics.Shared.Services;

@@ -1,5 +1,5 @@
 using System;
-using Diagnostics.Model.SystemSoftwareDiagnostics;
+using static Diagnostics.Model.SystemSoftwareDiagnostics;
 using Diagnostics.Sdk.Validation;
 using Diagnostics.Shared.Alarms;
 using Diagnostics.Shared.Validation;

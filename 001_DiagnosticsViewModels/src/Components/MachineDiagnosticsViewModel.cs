@@ -1,7 +1,7 @@
 using System;
 using Diagnostics.Shared.Validation;
 using Diagnostics.Model;
-using Diagnostics.Model.SystemHardwareDiagnostics;
+using static Diagnostics.Model.SystemHardwareDiagnostics;
 
 namespace Diagnostics.ViewModels.Components
 {

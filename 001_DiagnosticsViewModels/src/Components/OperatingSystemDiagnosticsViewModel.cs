@@ -1,7 +1,7 @@
 using System;
 using Diagnostics.Shared.Validation;
 using Diagnostics.Model;
-using Diagnostics.Model.SystemSoftwareDiagnostics;
+using static Diagnostics.Model.SystemSoftwareDiagnostics;
 
 namespace Diagnostics.ViewModels.Components
 {

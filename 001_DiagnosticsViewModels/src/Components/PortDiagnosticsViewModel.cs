@@ -1,6 +1,6 @@
 using Diagnostics.Shared.Validation;
 using Diagnostics.Model;
-using Diagnostics.Model.SystemHardwareDiagnostics;
+using static Diagnostics.Model.SystemHardwareDiagnostics;
 using Diagnostics.Inspectors.GraphicsCards;
 
 namespace Diagnostics.ViewModels.Components

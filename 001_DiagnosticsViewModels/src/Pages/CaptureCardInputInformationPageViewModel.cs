@@ -9,7 +9,7 @@ using Diagnostics.Sdk.Validation;
 using Diagnostics.Shared.Alarms;
 using Diagnostics.Shared.Navigation;
 using Diagnostics.Shared.Validation;
-using Diagnostics.Shared.ViewModel;
+using DisplayInfo.Controls.ViewModels;
 using Diagnostics.ViewModels.Components;
 using Diagnostics.ViewModels.Utilities;
 using SDK.Shared.Rgb;

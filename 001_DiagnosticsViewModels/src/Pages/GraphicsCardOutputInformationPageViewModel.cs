@@ -15,7 +15,7 @@ using Diagnostics.Model;
 using Diagnostics.Sdk.Alarms;
 using Diagnostics.Sdk.Validation;
 using Diagnostics.Services;
-using Diagnostics.Shared.Commands;
+using DisplayInfo.Controls.Commands;
 using Diagnostics.Shared.Navigation;
 using Diagnostics.Shared.Services;
 using Diagnostics.Shared.Validation;
@@ -1072,7 +1072,7 @@ namespace Diagnostics.ViewModels.Pages
                         {
                             // Get the inline fan display
                             IFanSensor inlineDisplayFan = DisplayConnection.Fans[inlineFanIndex];
-                            return inlineDisplayFan.AlarmState == AlarmState.Dangerous
+                            return inlineDisplayFan.AlarmState == AlarmState.Danger
                                 ? CreateResultForRule(ValidationRule.DisplayDangerousSensorValue)
                                 : inlineDisplayFan.AlarmState == AlarmState.Warning
                                     ? CreateResultForRule(ValidationRule.DisplayInvalidSensorValue)
@@ -1108,7 +1108,7 @@ namespace Diagnostics.ViewModels.Pages
                         {
                             // Get the inline display sensor
                             ITemperatureSensor inlineDisplaySensor = DisplayConnection.TemperatureSensors[inlineTempSensorIndex];
-                            return inlineDisplaySensor.AlarmState == AlarmState.Dangerous
+                            return inlineDisplaySensor.AlarmState == AlarmState.Danger
                                 ? CreateResultForRule(ValidationRule.DisplayDangerousTemperatureSensorValue)
                                 : inlineDisplaySensor.AlarmState == AlarmState.Warning
                                     ? CreateResultForRule(ValidationRule.DisplayInvalidTemperatureSensorValue)

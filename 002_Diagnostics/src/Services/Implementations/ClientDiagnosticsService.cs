@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using DisplayInfo;
 using DisplayInfo.Wcf;
 using DisplayInfo.Wcf.Remote;
-using Diagnostics.Shared;
+using DisplayInfo.Utilities;
 using Diagnostics.Model;
 using Diagnostics.ViewModels.Services;
 using Diagnostics.Shared.Utilities;
@@ -18,7 +18,7 @@ namespace Diagnostics.Services.Implementations
     /// which connects to the server via a WCF service in order to retrieve information, and present
     /// it here.
     /// </summary>
-    public sealed class ClientDiagnosticsService : Disposable, IDiagnosticsService, IRemoteDisplayConnectionHandler, IRemoteDisplayCallback, IRemoteDisplayCallbackHandler
+    public sealed class ClientDiagnosticsService : BaseDisposable, IDiagnosticsService, IRemoteDisplayConnectionHandler, IRemoteDisplayCallback, IRemoteDisplayCallbackHandler
     {
         private readonly String _host;
         private readonly Int32 _port;

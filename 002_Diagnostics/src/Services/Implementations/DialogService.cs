@@ -6,12 +6,12 @@ namespace Diagnostics.Services.Implementations
     using System.Windows.Forms;
     using Diagnostics.Dialogs;
     using MahApps.Metro.Controls.Dialogs;
-    using Diagnostics.Shared;
+    using DisplayInfo.Utilities;
     using Diagnostics.Shared.Services;
     using Application = System.Windows.Application;
     using MessageBox = System.Windows.Forms.MessageBox;
 
-    public sealed class DialogService : Disposable, IDialogService
+    public sealed class DialogService : BaseDisposable, IDialogService
     {
         private object _context;
         private readonly IDialogCoordinator _dialogCoordinator;

@@ -6,7 +6,7 @@ using Diagnostics.Model;
 using Diagnostics.Model.Exporter;
 using Diagnostics.Providers;
 using Diagnostics.Services;
-using Diagnostics.Shared;
+using DisplayInfo.Utilities;
 using Diagnostics.Shared.Services;
 using Diagnostics.ViewModels.Services;
 using Diagnostics.Views;
@@ -29,7 +29,7 @@ namespace Diagnostics.Services.Implementations
     /// Provides the ability to inspect live diagnostics data about the current machine.
     /// </summary>
     public sealed class LiveDiagnosticsService :
-        Disposable,
+        BaseDisposable,
         IDiagnosticsService
     {
         #region Fields

@@ -17,7 +17,7 @@ using DisplayInfo.Wcf.Remote;
 
 namespace Diagnostics.Services.Implementations
 {
-    public sealed class ServerDiagnosticsService : Disposable, IDiagnosticsService
+    public sealed class ServerDiagnosticsService : BaseDisposable, IDiagnosticsService
     {
         #region Fields
 
@@ -160,7 +160,7 @@ namespace Diagnostics.Services.Implementations
             UseSynchronizationContext = false,
             IncludeExceptionDetailInFaults = true,
             AddressFilterMode = AddressFilterMode.Any)]
-        private sealed class LiveDiagnosticsWrapper : Disposable, IRemoteDiagnosticsService, IRemoteDisplayConnectionHandler
+        private sealed class LiveDiagnosticsWrapper : BaseDisposable, IRemoteDiagnosticsService, IRemoteDisplayConnectionHandler
         {
             private int _nextDisplayId;
             private readonly IDiagnosticsService _hostedDiagnosticsService;
