@@ -286,7 +286,11 @@ namespace Diagnostics.Shared.Validation
                 _isRevalidating = false;
             }
 
-            UpdateResult();
+            // A view model that validates nothing keeps the result assigned to it.
+            if (_fields.Count > 0 || _children.Count > 0)
+            {
+                UpdateResult();
+            }
         }
 
         private static ValidationResult Validate(Func<ValidationResult> validator)
