@@ -5,6 +5,7 @@ namespace NetFwTypeLib
 {
     [ComImport]
     [Guid("98325047-C671-4174-8D81-DEFCD3F03186")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface INetFwPolicy2
     {

@@ -5,6 +5,7 @@ namespace NetFwTypeLib
 {
     [ComImport]
     [Guid("9C27C8DA-189B-4DDE-89F7-8B39A316782C")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface INetFwRule2 : INetFwRule
     {

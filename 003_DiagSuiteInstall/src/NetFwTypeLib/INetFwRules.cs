@@ -6,10 +6,14 @@ namespace NetFwTypeLib
 {
     [ComImport]
     [Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface INetFwRules : IEnumerable
     {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(2)]
         void Add([In, MarshalAs(UnmanagedType.Interface)] INetFwRule rule);
+
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(3)]
+        void Remove([In, MarshalAs(UnmanagedType.BStr)] string Name);
     }
 }

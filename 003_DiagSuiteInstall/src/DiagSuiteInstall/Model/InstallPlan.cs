@@ -93,9 +93,9 @@ namespace DiagSuiteInstall.Model
 
 				// end step progress
 				currentActionProgressCallback(step.StepDescription, 1.0);
-				// Reported after each step finishes, so with 4 steps the values are 0, 0.25, 0.5
-				// and 0.75, then 1 after the loop.
-				overallProgressCallback(((double)stepIndex) / _steps.Count);
+				// Reported after each step finishes, so with 4 steps the values are 0.25, 0.5, 0.75
+				// and 1, then 1 again after the loop.
+				overallProgressCallback(((double)stepIndex + 1) / _steps.Count);
 			}
 			Trace.WriteLine("Finished install plan " + _name);
 			overallProgressCallback(1);

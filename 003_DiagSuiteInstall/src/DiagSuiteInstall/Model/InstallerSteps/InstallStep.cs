@@ -8,6 +8,8 @@ using System.Security.Principal;
 using DiagSuiteInstall.Utilities;
 using Microsoft.Win32;
 using DiagSuiteInstall.ViewModels;
+using IWshRuntimeLibrary;
+using NetFwTypeLib;
 
 namespace DiagSuiteInstall.Model.InstallerSteps
 {
@@ -98,7 +100,7 @@ namespace DiagSuiteInstall.Model.InstallerSteps
                     {
                         if (subKey == null)
                         {
-                            return;
+                            continue;
                         }
 
                         if (subKey.GetValueNames().Contains("DisplayName") &&
@@ -559,6 +561,266 @@ namespace DiagSuiteInstall.Model.InstallerSteps
 
                 baseKey.DeleteValue("Diagnostic Suite Server", throwOnMissingValue: false);
             }
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Opens a TCP port in the Windows Firewall with a rule of the given name.
+    /// </summary>
+    public sealed class AddFirewallRuleStep : InstallStep
+    {
+        #region Fields
+
+        private readonly string _ruleName;
+        private readonly string _port;
+
+        #endregion
+
+        #region Constructors and Destructors
+
+        public AddFirewallRuleStep(string ruleName, string port)
+        {
+            if (string.IsNullOrEmpty(ruleName))
+            {
+                throw new ArgumentNullException("ruleName");
+            }
+
+            if (string.IsNullOrEmpty(port))
+            {
+                throw new ArgumentNullException("port");
+            }
+
+            _ruleName = ruleName;
+            _port = port;
+        }
+
+        #endregion
+
+        #region Public Properties
+
+        public override string StepDescription
+        {
+            get { return "Opening TCP port " + _port + " in the firewall for '" + _ruleName + "'"; }
+        }
+
+        #endregion
+
+        #region Public Methods and Operators
+
+        public override void PerformAction(PerformActionCallback callback)
+        {
+            if (callback == null)
+            {
+                throw new ArgumentNullException("callback");
+            }
+
+            callback(null);
+
+            var policy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+            var rule = (INetFwRule2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+            rule.Name = _ruleName;
+            rule.Protocol = 6; // NET_FW_IP_PROTOCOL_TCP
+            rule.LocalPorts = _port;
+            rule.Enabled = true;
+            rule.Profiles = policy.CurrentProfileTypes;
+            rule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
+            policy.Rules.Add(rule);
+
+            callback(1.0);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Removes every Windows Firewall rule of the given name.
+    /// </summary>
+    public sealed class RemoveFirewallRuleStep : InstallStep
+    {
+        #region Fields
+
+        private readonly string _ruleName;
+
+        #endregion
+
+        #region Constructors and Destructors
+
+        public RemoveFirewallRuleStep(string ruleName)
+        {
+            if (string.IsNullOrEmpty(ruleName))
+            {
+                throw new ArgumentNullException("ruleName");
+            }
+
+            _ruleName = ruleName;
+        }
+
+        #endregion
+
+        #region Public Properties
+
+        public override string StepDescription
+        {
+            get { return "Removing firewall rules for '" + _ruleName + "'"; }
+        }
+
+        #endregion
+
+        #region Public Methods and Operators
+
+        public override void PerformAction(PerformActionCallback callback)
+        {
+            if (callback == null)
+            {
+                throw new ArgumentNullException("callback");
+            }
+
+            callback(null);
+
+            var rules = ((INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"))).Rules;
+            // Remove takes out one rule of the name at a time.
+            while (rules.Cast<INetFwRule2>().Any(rule => rule.Name == _ruleName))
+            {
+                rules.Remove(_ruleName);
+            }
+
+            callback(1.0);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Creates a shell shortcut (.lnk) that starts an executable with arguments, minimised.
+    /// </summary>
+    public sealed class CreateShortcutStep : InstallStep
+    {
+        #region Fields
+
+        private readonly string _shortcutPath;
+        private readonly string _targetPath;
+        private readonly string _arguments;
+        private readonly string _description;
+
+        #endregion
+
+        #region Constructors and Destructors
+
+        public CreateShortcutStep(string shortcutPath, string targetPath, string arguments, string description)
+        {
+            if (string.IsNullOrEmpty(shortcutPath))
+            {
+                throw new ArgumentNullException("shortcutPath");
+            }
+
+            if (string.IsNullOrEmpty(targetPath))
+            {
+                throw new ArgumentNullException("targetPath");
+            }
+
+            if (string.IsNullOrEmpty(arguments))
+            {
+                throw new ArgumentNullException("arguments");
+            }
+
+            if (string.IsNullOrEmpty(description))
+            {
+                throw new ArgumentNullException("description");
+            }
+
+            _shortcutPath = shortcutPath;
+            _targetPath = targetPath;
+            _arguments = arguments;
+            _description = description;
+        }
+
+        #endregion
+
+        #region Public Properties
+
+        public override string StepDescription
+        {
+            get { return "Creating shortcut '" + _description + "' to " + Path.GetFileName(_targetPath) + " " + _arguments; }
+        }
+
+        #endregion
+
+        #region Public Methods and Operators
+
+        public override void PerformAction(PerformActionCallback callback)
+        {
+            if (callback == null)
+            {
+                throw new ArgumentNullException("callback");
+            }
+
+            callback(null);
+
+            var shell = (IWshShell)Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+            var shortcut = (IWshShortcut)shell.CreateShortcut(_shortcutPath);
+            shortcut.TargetPath = _targetPath;
+            shortcut.Arguments = _arguments;
+            shortcut.Description = _description;
+            shortcut.WindowStyle = 7; // minimised, without focus
+            shortcut.Save();
+            Trace.WriteLine("Created shortcut " + shortcut.FullName);
+
+            callback(1.0);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Deletes a shortcut made by <see cref="CreateShortcutStep"/>, if it is there.
+    /// </summary>
+    public sealed class RemoveShortcutStep : InstallStep
+    {
+        #region Fields
+
+        private readonly string _shortcutPath;
+
+        #endregion
+
+        #region Constructors and Destructors
+
+        public RemoveShortcutStep(string shortcutPath)
+        {
+            if (string.IsNullOrEmpty(shortcutPath))
+            {
+                throw new ArgumentNullException("shortcutPath");
+            }
+
+            _shortcutPath = shortcutPath;
+        }
+
+        #endregion
+
+        #region Public Properties
+
+        public override string StepDescription
+        {
+            get { return "Removing shortcut " + Path.GetFileName(_shortcutPath); }
+        }
+
+        #endregion
+
+        #region Public Methods and Operators
+
+        public override void PerformAction(PerformActionCallback callback)
+        {
+            if (callback == null)
+            {
+                throw new ArgumentNullException("callback");
+            }
+
+            callback(null);
+
+            File.Delete(_shortcutPath);
+
+            callback(1.0);
         }
 
         #endregion

@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using DiagSuiteInstall.Model.InstallerSteps;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DiagSuiteInstall.Tests
+{
+	[Collection("Machine")]
+	public class InstallStepTests
+	{
+		private const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+		private const string Run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+
+		[Fact]
+		public void RegistryStepsWriteAndRemoveOnlyTheirOwnEntries()
+		{
+			var guid = Guid.NewGuid();
+			new InstallToRegistryStep("Suite", "Company", "http://company.example/", "help@company.example", @"C:\Suite\Suite.exe",
+				guid, new Version(1, 8, 0, 54938), @"C:\Setup.exe", @"C:\Suite").PerformAction(_ => { });
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Uninstall + guid.ToString("B")))
+			{
+				Assert.Equal("Suite", key.GetValue("DisplayName"));
+				Assert.Equal("1.8.0.54938", key.GetValue("ApplicationVersion"));
+				Assert.Equal(@"C:\Setup.exe", key.GetValue("UninstallString"));
+				Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), key.GetValue("InstallDate"));
+			}
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Uninstall + "suite-msi"))
+				key.SetValue("DisplayName", "Suite");
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Uninstall + "other"))
+				key.SetValue("DisplayName", "Other");
+			foreach (RegistryKey hive in new[] { Registry.LocalMachine, Registry.CurrentUser })
+				using (RegistryKey key = hive.CreateSubKey(Run))
+				{
+					key.SetValue("Diagnostic Suite Server", "Diagnostics.exe server");
+					key.SetValue("Other", "Other.exe");
+				}
+
+			new UninstallFromRegistryStep("Suite").PerformAction(_ => { });
+			new RemoveRunOnStartupStep("Diagnostic Suite Server").PerformAction(_ => { });
+
+			Assert.Null(Registry.LocalMachine.OpenSubKey(Uninstall + guid.ToString("B")));
+			Assert.Equal(new[] { "other" }, Registry.CurrentUser.OpenSubKey(Uninstall).GetSubKeyNames());
+			Assert.Equal(new[] { "Other" }, Registry.LocalMachine.OpenSubKey(Run).GetValueNames());
+			Assert.Equal(new[] { "Other" }, Registry.CurrentUser.OpenSubKey(Run).GetValueNames());
+		}
+
+		[Fact]
+		public void KillProcessStepStopsTheNamedProcess()
+		{
+			string name = "dsi-test-sleep";
+			string path = Path.Combine(ScratchMachine.Root, name);
+			File.Copy("/bin/sleep", path);
+			using (Process process = Process.Start(path, "60"))
+			{
+				new KillProcessStep(name).PerformAction(_ => { });
+				Assert.True(process.WaitForExit(5000));
+			}
+		}
+	}
+}
