@@ -3,14 +3,14 @@ using System.Globalization;
 using System.Threading.Tasks;
 using Diagnostics.Model;
 using Diagnostics.Model.Classic.Importer;
-using Diagnostics.Shared;
+using DisplayInfo.Utilities;
 using Diagnostics.Shared.Services;
 using Diagnostics.ViewModels.Services;
 using DisplayInfo;
 
 namespace Diagnostics.Services.Implementations
 {
-    public sealed class ClassicSnapshotDiagnosticsService : Disposable, IDiagnosticsService
+    public sealed class ClassicSnapshotDiagnosticsService : BaseDisposable, IDiagnosticsService
     {
         #region Fields
 

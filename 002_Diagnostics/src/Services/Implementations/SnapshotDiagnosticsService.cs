@@ -3,13 +3,13 @@ using System.Globalization;
 using System.Threading.Tasks;
 using Diagnostics.Model;
 using Diagnostics.Model.Importer;
-using Diagnostics.Shared;
+using DisplayInfo.Utilities;
 using Diagnostics.Shared.Services;
 using Diagnostics.ViewModels.Services;
 
 namespace Diagnostics.Services.Implementations
 {
-    public sealed class SnapshotDiagnosticsService : Disposable, IDiagnosticsService
+    public sealed class SnapshotDiagnosticsService : BaseDisposable, IDiagnosticsService
     {
         #region Fields
 
