@@ -681,7 +681,8 @@ namespace DiagSuiteInstall.Model.InstallerSteps
 
             var rules = ((INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"))).Rules;
             // Remove takes out one rule of the name at a time.
-            while (rules.Cast<INetFwRule2>().Any(rule => rule.Name == _ruleName))
+            var count = rules.OfType<INetFwRule2>().Count(rule => rule.Name == _ruleName);
+            for (var i = 0; i < count; i++)
             {
                 rules.Remove(_ruleName);
             }
