@@ -16,7 +16,7 @@ namespace DiagSuiteInstall.Tests
 		[Fact]
 		public void RegistryStepsWriteAndRemoveOnlyTheirOwnEntries()
 		{
-			var guid = Guid.NewGuid();
+			var guid = new Guid("0F2A4A44-5C5B-4F0B-9B83-2A4D1E1C7A01");
 			new InstallToRegistryStep("Suite", "Company", "http://company.example/", "help@company.example", @"C:\Suite\Suite.exe",
 				guid, new Version(1, 8, 0, 54938), @"C:\Setup.exe", @"C:\Suite").PerformAction(_ => { });
 			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Uninstall + guid.ToString("B")))
@@ -26,6 +26,9 @@ namespace DiagSuiteInstall.Tests
 				Assert.Equal(@"C:\Setup.exe", key.GetValue("UninstallString"));
 				Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), key.GetValue("InstallDate"));
 			}
+			// An entry that the registry lists but cannot open (Mono opens lower-case names only).
+			Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"),
+				"LocalMachine", Uninstall.ToLowerInvariant().Replace('\\', '/'), "Unreadable"));
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Uninstall + "suite-msi"))
 				key.SetValue("DisplayName", "Suite");
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Uninstall + "other"))
