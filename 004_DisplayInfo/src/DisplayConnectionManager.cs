@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using DisplayInfo.Protocols;
 using DisplayInfo.Protocols.Connections;
 using DisplayInfo.Protocols.Implementations.Dummy;
+using DisplayInfo.Protocols.Implementations.LG;
+using DisplayInfo.Protocols.Implementations.Samsung.MDC;
 using DisplayInfo.Utilities;
 
 namespace DisplayInfo
@@ -28,6 +30,8 @@ namespace DisplayInfo
             _protocols = new List<BaseDisplayProtocol>
             {
                 new DummyProtocol(),
+                new SamsungMdcProtocol(connectionManager, new MacAddressCache()),
+                new LGProtocol(connectionManager),
             };
         }
 

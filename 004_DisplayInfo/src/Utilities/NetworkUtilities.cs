@@ -52,16 +52,25 @@ namespace DisplayInfo.Utilities
         }
 
         /// <summary>
-        /// Broadcasts the magic packet (6 x 0xFF, then the address 16 times) to UDP port 9.
+        /// The environment variable that names another "address:port" for the magic packet.
+        /// </summary>
+        public const string WakeOnLanEndPointVariable = "DISPLAYINFO_WAKEONLAN_ENDPOINT";
+
+        /// <summary>
+        /// Broadcasts the magic packet (6 x 0xFF, then the address 16 times) to UDP port 9, or sends
+        /// it where <see cref="WakeOnLanEndPointVariable"/> says.
         /// </summary>
         public static void SendWakeOnLan(PhysicalAddress macAddress)
         {
+            var endPoint = Environment.GetEnvironmentVariable(WakeOnLanEndPointVariable)?.Split(':');
             var address = macAddress.GetAddressBytes();
             var packet = Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Repeat(address, 16).SelectMany(b => b)).ToArray();
             using (var client = new UdpClient())
             {
                 client.EnableBroadcast = true;
-                client.Send(packet, packet.Length, new IPEndPoint(IPAddress.Broadcast, 9));
+                client.Send(packet, packet.Length, endPoint == null
+                    ? new IPEndPoint(IPAddress.Broadcast, 9)
+                    : new IPEndPoint(IPAddress.Parse(endPoint[0]), int.Parse(endPoint[1])));
             }
         }
 

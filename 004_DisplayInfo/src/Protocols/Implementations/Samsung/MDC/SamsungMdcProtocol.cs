@@ -108,7 +108,9 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                         }
 
                         // This connection is returned unconnected. Later power-on sends a
-                        // wake-on-LAN packet to the given MAC and then connects.
+                        // wake-on-LAN packet to the given MAC and then connects. The failed one is
+                        // released first, else the manager hands it back without the MAC.
+                        _connectionManager.Release(rawConnection);
                         rawConnection = tcpConnectionInfo.CreateConnection(_connectionManager, cachedPhysicalAddress);
                     }
                 }
@@ -127,10 +129,9 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                 }
 
                 display = new SamsungMdcDisplay(rawConnection, _connectionManager, displayId);
-                // Reading Model requires the display to be on. If it is off, this throws and the
-                // catch disposes the new display, so a display reached only through the MAC
-                // fallback does not survive this call.
-                Trace.WriteLine($"Connected to display {display.Model}");
+                // Reading Model requires the display to be on; a display reached only through the
+                // MAC fallback is off.
+                Trace.WriteLine($"Connected to display {(display.PowerState == PowerState.On ? display.Model : displayId.ToString())}");
                 return display;
             }
             catch
@@ -183,6 +184,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                             throw;
                         }
 
+                        _connectionManager.Release(rawConnection);
                         rawConnection = tcpConnectionInfo.CreateConnection(_connectionManager, cachedPhysicalAddress);
                     }
                 }
@@ -199,7 +201,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                 }
 
                 display = new SamsungMdcDisplay(rawConnection, _connectionManager, displayId);
-                Trace.WriteLine($"Connected to display {display.Model}");
+                Trace.WriteLine($"Connected to display {(display.PowerState == PowerState.On ? display.Model : displayId.ToString())}");
                 return display;
             }
             catch

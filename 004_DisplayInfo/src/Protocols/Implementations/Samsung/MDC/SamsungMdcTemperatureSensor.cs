@@ -24,9 +24,9 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
         public void UpdateTemperature(int temperature, bool isError)
         {
             CurrentTemperature = temperature;
-            // The display gives only an error flag, so the alarm is either Critical or NoAlarm,
+            // The display gives only an error flag, so the alarm is either Danger or Safe,
             // never a level in between.
-            AlarmState = isError ? AlarmState.Critical : AlarmState.NoAlarm;
+            AlarmState = isError ? AlarmState.Danger : AlarmState.Safe;
         }
     }
 }
