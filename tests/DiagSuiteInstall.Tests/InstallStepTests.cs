@@ -27,8 +27,9 @@ namespace DiagSuiteInstall.Tests
 				Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), key.GetValue("InstallDate"));
 			}
 			// An entry that the registry lists but cannot open (Mono opens lower-case names only).
-			Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"),
-				"LocalMachine", Uninstall.ToLowerInvariant().Replace('\\', '/'), "Unreadable"));
+			string unreadable = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"),
+				"LocalMachine", Uninstall.ToLowerInvariant().Replace('\\', '/'), "Unreadable");
+			Directory.CreateDirectory(unreadable);
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Uninstall + "suite-msi"))
 				key.SetValue("DisplayName", "Suite");
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Uninstall + "other"))
@@ -47,6 +48,7 @@ namespace DiagSuiteInstall.Tests
 			Assert.Equal(new[] { "other" }, Registry.CurrentUser.OpenSubKey(Uninstall).GetSubKeyNames());
 			Assert.Equal(new[] { "Other" }, Registry.LocalMachine.OpenSubKey(Run).GetValueNames());
 			Assert.Equal(new[] { "Other" }, Registry.CurrentUser.OpenSubKey(Run).GetValueNames());
+			Directory.Delete(unreadable);
 		}
 
 		[Fact]
