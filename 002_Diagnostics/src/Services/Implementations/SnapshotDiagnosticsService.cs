@@ -107,7 +107,7 @@ namespace Diagnostics.Services.Implementations
             ThrowIfNotInitialised();
 
             if (_systemDiagnostics.VideoWall.DisplayDetails == null)
-                throw new NotSupportedException("Cannot highlight an output using the classic snapshot service");
+                throw new NotSupportedException("Snapshot file does not contain any saved displays");
 
             DisplayInfo.Wcf.SavedDisplay display;
             if (_systemDiagnostics.VideoWall.DisplayDetails.TryGetValue(screenIndex, out display))
