@@ -112,6 +112,7 @@ namespace Diagnostics.Tests
                 Assert.Null(chassis.LeftFanSpeed);
                 Assert.Null(chassis.PowerSupply);
             }
+            NativeWrapper.Simulation = null;
         }
 
         /// <summary>
