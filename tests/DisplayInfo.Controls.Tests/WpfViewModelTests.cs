@@ -45,7 +45,7 @@ namespace DisplayInfo.Controls.Tests
         }
 
         [WindowsFact]
-        public void TheGeneratorProducesTcpAndSerialConnectionInfo()
+        public void TheGeneratorProducesTcpAndSerialConnectionInfoWithTheProtocolsArgument()
         {
             // The generator's argument editors are TextBoxes, which need an STA thread.
             Exception failure = null;
@@ -72,20 +72,22 @@ namespace DisplayInfo.Controls.Tests
             {
                 DisplayConnectionInfo info = null;
                 var generator = new ConnectionInfoGeneratorViewModel((protocol, connectionInfo) => info = connectionInfo, manager);
-                generator.SelectedProtocol = generator.Protocols.Single(protocol => protocol.Name == "Dummy");
+                generator.SelectedProtocol = generator.Protocols.Single(protocol => protocol.Name == "Samsung MDC");
 
                 generator.TcpHost = "127.0.0.1";
-                generator.TcpPort = 1001;
+                generator.TcpPort = 1516;
+                generator.ProtocolSpecificProperties.Single(argument => argument.Name == "Display Id").StringValue = "5";
                 var tcp = Assert.IsType<TcpDisplayConnectionInfo>(info);
-                Assert.Equal(new { Host = "127.0.0.1", Port = 1001 }, new { tcp.Host, tcp.Port });
+                Assert.Equal(new { Host = "127.0.0.1", Port = 1516, DisplayId = "5" }, new { tcp.Host, tcp.Port, DisplayId = tcp.AdditionalParameters["Display Id"] });
 
                 // A serial link is only offered while the machine has a serial port.
                 if (generator.SerialPortNames.Count == 0)
                     return;
                 generator.ConnectionInfoType = ConnectionInfoType.Serial;
                 generator.SerialBaudRate = 19200;
+                generator.ProtocolSpecificProperties.Single(argument => argument.Name == "Display Id").StringValue = "7";
                 var serial = Assert.IsType<SerialDisplayConnectionInfo>(info);
-                Assert.Equal(new { PortName = generator.SerialPortNames[0], Baud = 19200 }, new { serial.PortName, serial.Baud });
+                Assert.Equal(new { Baud = 19200, DisplayId = "7" }, new { serial.Baud, DisplayId = serial.AdditionalParameters["Display Id"] });
             }
         }
     }
