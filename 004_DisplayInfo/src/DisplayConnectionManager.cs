@@ -6,6 +6,8 @@ using DisplayInfo.Protocols;
 using DisplayInfo.Protocols.Connections;
 using DisplayInfo.Protocols.Implementations.Dummy;
 using DisplayInfo.Protocols.Implementations.LG;
+using DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2;
+using DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3;
 using DisplayInfo.Protocols.Implementations.Samsung.MDC;
 using DisplayInfo.Utilities;
 
@@ -32,6 +34,8 @@ namespace DisplayInfo
                 new DummyProtocol(),
                 new SamsungMdcProtocol(connectionManager, new MacAddressCache()),
                 new LGProtocol(connectionManager),
+                new MitsubishiLm55P2SeriesProtocol(connectionManager),
+                new MitsubishiLm55P3SeriesProtocol(connectionManager),
             };
         }
 

@@ -22,6 +22,7 @@ namespace DisplayStandIn
         {
             new SamsungMdcFrames(),
             new LGFrames(),
+            new MitsubishiFrames(),
         };
 
         private readonly object _syncRoot = new object();

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using DisplayInfo.Protocols.Connections;
 using DisplayInfo.Protocols.Messaging;
-using DisplayInfo.Protocols.Utils;
 
 #endregion
 
@@ -145,12 +144,17 @@ namespace DisplayInfo.Protocols.Implementations.NEC
             return MakeMessage(payloadData, 'E', allMonitors);
         }
 
-        /// <summary>
-        /// Builds the frame STX, '0', monitor id, '0', message type, two hex length digits, control
-        /// char, payload, ETX, checksum, CR. The length counts the payload plus the control char
-        /// and ETX, so a four-char payload gives "06".
-        /// </summary>
         private string MakeMessage(string payloadData, char messageType, bool allMonitors = false)
+        {
+            return MakeMessage(payloadData, messageType, allMonitors ? -1 : _monitorId, 0);
+        }
+
+        /// <summary>
+        /// Builds the frame STX, '0', monitor id, source id, message type, two hex length digits,
+        /// control char, payload, ETX, checksum, CR. The length counts the payload plus the control
+        /// char and ETX, so a four-char payload gives "06". The Mitsubishi messages use it too.
+        /// </summary>
+        internal static string MakeMessage(string payloadData, char messageType, int monitorId, int sourceId)
         {
             const char stx = '\x01';
             const char rx = '0';
@@ -158,13 +162,13 @@ namespace DisplayInfo.Protocols.Implementations.NEC
             const char etx = '\x03';
             const char dividerChar = '\r';
 
-            var monitorIdString = EncodeMonitorId(allMonitors ? -1 : _monitorId);
+            var monitorIdString = EncodeMonitorId(monitorId);
             var dataLength = (payloadData.Length + 2).ToString("X2");
             var sb = new StringBuilder();
             sb.Append(stx);
             sb.Append(rx);
             sb.Append(monitorIdString);
-            sb.Append(rx);
+            sb.Append((char) (rx + sourceId));
             sb.Append(messageType);
 
             sb.Append(dataLength);
@@ -179,7 +183,7 @@ namespace DisplayInfo.Protocols.Implementations.NEC
             return message;
         }
 
-        private void ThrowIfInvalidReturnMessage(string message)
+        internal static void ThrowIfInvalidReturnMessage(string message)
         {
             if (message.Length < 8)
                 throw new ProtocolResponseException("Return message is too short!", false);
@@ -245,7 +249,7 @@ namespace DisplayInfo.Protocols.Implementations.NEC
             }
         }
 
-        protected static string ExtractPayloadFromMessage(string message)
+        protected internal static string ExtractPayloadFromMessage(string message)
         {
             // Get payload length. We know this is the right location since we validated the return message.
             var length = Convert.ToInt32(message.Substring(5, 2), 16);

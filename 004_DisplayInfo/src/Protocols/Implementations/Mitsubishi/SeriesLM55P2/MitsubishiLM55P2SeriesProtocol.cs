@@ -494,7 +494,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
                 {
                     _lastCommandSent = DateTime.Now;
                 }
-                return MessagingProtocol.SendMessage(message, MessageRetryCount, true);
+                return LM55P2Message.ReadRemainder(MessagingProtocol.SendMessage(message, MessageRetryCount, true), MessagingProtocol.Connection);
             }
 
             private void StartThreads()

@@ -708,9 +708,9 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 if (Encoding.ASCII.GetString(reply.MessageBody.Take(4).ToArray()) != replyCommandCode)
                     throw new ProtocolResponseException("Received a reponse to a different message");
 
-                // The text starts after the four-character reply code and stops at the first zero
-                // byte. A body with no zero byte is read to its end.
-                return new string(Encoding.ASCII.GetChars(reply.MessageBody.Skip(4).TakeWhile(x => x != 0x00).ToArray()));
+                // The text starts after the four-character reply code as pairs of hex characters,
+                // one per character, and stops at the first zero. A body with no zero is read to its end.
+                return new string(Encoding.ASCII.GetChars(reply.MessageBody.Skip(4).Batch(2).Select(xs => (byte)LM55P2Helpers.DecodeHex(xs.ToArray())).TakeWhile(x => x != 0x00).ToArray()));
             }
 
             private LM55P2StatusFlags GetSelfCheckStatus()
@@ -774,7 +774,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _lastCommandSent = DateTime.Now;
                 }
 
-                return MessagingProtocol.SendMessage(message, MessageRetryCount, true);
+                return LM55P2Message.ReadRemainder(MessagingProtocol.SendMessage(message, MessageRetryCount, true), MessagingProtocol.Connection);
             }
 
             private void StartThreads()
