@@ -414,7 +414,8 @@ namespace Diagnostics.ViewModels
             foreach (var graphicsCardOutputInformationPageViewModel in GraphicsCards.AllOutputs)
             {
                 // Runs after DesktopSnapshot and DesktopRectangle are set at the top, since the
-                // cropped desktops come from them.
+                // preview rectangles, and the cropped desktops cut along them, come from them.
+                graphicsCardOutputInformationPageViewModel.RecalculatePreviewRectangles();
                 graphicsCardOutputInformationPageViewModel.UpdateCroppedDesktop();
             }
 

@@ -577,17 +577,7 @@ namespace Diagnostics.ViewModels.Pages
             // or removes the EDID must swap the entry to match.
             if (this.Edid == null)
             {
-                this.AddValidatedField(nameof(this.Edid), () =>
-                {
-                    if (this.ShouldHaveEdid)
-                    {
-                        return this.CreateResultForRule(ValidationRule.CaptureSignalEdidMissing);
-                    }
-                    else
-                    {
-                        return this.CreateResultForRule(ValidationRule.None);
-                    }
-                });
+                this.AddMissingEdidField();
             }
             else
             {
@@ -632,7 +622,21 @@ namespace Diagnostics.ViewModels.Pages
             });
         }
 
-        
+        private void AddMissingEdidField()
+        {
+            this.AddValidatedField(nameof(this.Edid), () =>
+            {
+                if (this.ShouldHaveEdid)
+                {
+                    return this.CreateResultForRule(ValidationRule.CaptureSignalEdidMissing);
+                }
+                else
+                {
+                    return this.CreateResultForRule(ValidationRule.None);
+                }
+            });
+        }
+
         /// <summary>
         /// Applies a fresh snapshot for the same input; the caller has already matched it by Index.
         /// </summary>
@@ -642,15 +646,17 @@ namespace Diagnostics.ViewModels.Pages
 
             this.SignalMode = inputDiagnostics.CurrentSignal;
 
+            this.ShouldHaveEdid = inputDiagnostics.ShouldHaveEdid;
+
             if (inputDiagnostics.Edid == null)
             {
                 if (this.Edid != null)
                 {
-                    // The field entry is removed before the child is cleared and re-added without
-                    // the EDID-missing rule.
+                    // The child entry is removed before the child is cleared and the field with
+                    // the EDID-missing rule takes its name again.
                     this.RemoveValidatable(nameof(this.Edid));
                     this.Edid = null;
-                    this.AddValidatedField(nameof(this.Edid));
+                    this.AddMissingEdidField();
                 }
             }
             else

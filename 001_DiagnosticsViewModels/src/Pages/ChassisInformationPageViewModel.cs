@@ -412,7 +412,7 @@ namespace Diagnostics.ViewModels.Pages
         /// </summary>
         protected override void SetupValidationRulesOverride()
         {
-            AddValidatedField("BackPanel");
+            AddValidatedField("Information");
 
             // Chassis parameters are checked against both the backplane Information and the
             // motherboard information, while PSU parameters below use only the motherboard

@@ -92,6 +92,7 @@ namespace Diagnostics.ViewModels.Pages {
                     // An empty log starts from DateTime.MinValue, so every incoming entry newer
                     // than that is accepted on the first update.
                     var mostRecentTime = workingEventLog.Any() ? workingEventLog.Max( log => log.DateTime ) : DateTime.MinValue;
+                    var insertIndex = 0;
 
                     foreach ( var newLogEntry in newEventLog[kv.Key] ) {
                         // The break assumes the incoming list is ordered newest first. An entry
@@ -101,12 +102,9 @@ namespace Diagnostics.ViewModels.Pages {
                             break;
                         }
 
-                        // Inserting at index 0 keeps the newest entry on top, but a batch of
-                        // several new entries comes out reversed. If the source lists entries
-                        // newest first, as the early break assumes, the last-inserted (oldest new)
-                        // entry ends up on top. For example, new entries at 10:03 and 10:02 are
-                        // shown 10:02 then 10:03.
-                        workingEventLog.Insert( 0, newLogEntry );
+                        // Each new entry goes below the new ones before it, so a batch keeps its
+                        // newest-first order above the older entries.
+                        workingEventLog.Insert( insertIndex++, newLogEntry );
 
                         // If this log has become bigger than our limit, remove the oldest entry
                         if ( workingEventLog.Count > MAX_EVENT_LOG_ENTRIES ) {

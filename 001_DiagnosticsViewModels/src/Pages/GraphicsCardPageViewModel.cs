@@ -98,7 +98,7 @@ namespace Diagnostics.ViewModels.Pages
         }
 
         /// <inheritdoc />
-        public override AlarmSource AlarmSource => new AlarmSource(AlarmSourceType.GraphicsCard, 2);
+        public override AlarmSource AlarmSource => new AlarmSource(AlarmSourceType.Category, 2);
 
         /// <inheritdoc />
         public override bool HasValidInformation => AllGraphicsCards.Any();
@@ -161,23 +161,20 @@ namespace Diagnostics.ViewModels.Pages
                 WallDescriptions.Add($"{virtualView.PhysicalViewCount} Screen(s)");
             }
 
-            // When the count is unchanged, entries are applied by position, so the new list is
-            // assumed to be in the same order as the existing chains; unlike the rebuild below, no
-            // screen-index filtering or sorting is applied on this path.
-            if (GenlockChains.Count == newDiagnostics.VideoWall.GenlockEntries.Count)
+            // The entries are filtered and ordered as in the constructor. When their count is
+            // unchanged, they are applied by position to the existing chains.
+            var genlockChains = newDiagnostics.VideoWall.GenlockEntries.OrderBy(entry => entry.ScreenIndex).Where(genlockEntry => AllOutputs.Any(output => output.ScreenIndex == genlockEntry.ScreenIndex)).ToList();
+            if (GenlockChains.Count == genlockChains.Count)
             {
-                for (var genlockIndex = 0; genlockIndex < newDiagnostics.VideoWall.GenlockEntries.Count; genlockIndex++)
+                for (var genlockIndex = 0; genlockIndex < genlockChains.Count; genlockIndex++)
                 {
-                    GenlockChains[genlockIndex].OnDiagnosticsUpdated(newDiagnostics.VideoWall.GenlockEntries[genlockIndex]);
+                    GenlockChains[genlockIndex].OnDiagnosticsUpdated(genlockChains[genlockIndex]);
                 }
             }
             else
             {
-                // A changed count rebuilds the chains with the same filtering and ordering as the
-                // constructor, then re-registers validation because the child keys are
-                // index-based.
-                var genlockChains = newDiagnostics.VideoWall.GenlockEntries.OrderBy(entry => entry.ScreenIndex).Where(genlockEntry => AllOutputs.Any(output => output.ScreenIndex == genlockEntry.ScreenIndex));
-
+                // A changed count rebuilds the chains, then re-registers validation because the
+                // child keys are index-based.
                 GenlockChains.Clear();
                 foreach (var chain in genlockChains)
                 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Diagnostics.Inspectors.DecodeCards;
 using Diagnostics.Model;
 using Diagnostics.Sdk.Alarms;
+using Diagnostics.Sdk.Validation;
 using Diagnostics.Shared.Model.HardwareInformation;
 using Diagnostics.Shared.Navigation;
 using Diagnostics.Shared.Validation;

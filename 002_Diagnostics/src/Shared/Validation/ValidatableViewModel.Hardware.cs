@@ -56,6 +56,11 @@ namespace Diagnostics.Shared.Validation
             AddValidatedRangeField(name, ValidationRule.TemperatureRule, value, () => _hardwareInformationService.FindParameterRange(parameter, card?.Name));
         }
 
+        protected void AddValidatedHardwareField(string name, VisionParameter parameter, CaptureCardInformationModel card, Func<float?> value)
+        {
+            AddValidatedRangeField(name, ValidationRule.TemperatureRule, value, () => _hardwareInformationService.FindParameterRange(parameter, card?.Name));
+        }
+
         protected void AddValidatedHardwareField(string name, SqxParameter parameter, SQXCardInformationModel card, Func<float?> value)
         {
             AddValidatedRangeField(name, ValidationRule.SqxTemperatureRule, value, () => _hardwareInformationService.FindParameterRange(parameter, card?.Name));
