@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using DisplayInfo.Protocols;
 using DisplayStandIn;
 using Xunit;
@@ -30,6 +31,8 @@ namespace DisplayInfo.Tests
                     contrast.Contrast = 0.3f;
                     Assert.Equal(30, state.Contrast);
                     Assert.Equal(0.3f, contrast.Contrast);
+                    ((IDisplayHasSafeDefaults)display).SetDisplayDefaults();
+                    Assert.Equal(0, state.PowerSave);
 
                     // A fan fault and stand-by both reach the display at its next poll.
                     state.SelfCheckFaults = "80";
@@ -46,7 +49,7 @@ namespace DisplayInfo.Tests
         }
 
         [Fact]
-        public void Lm55P3DisplayIsReadAndSetAndPolled()
+        public async Task Lm55P3DisplayIsReadAndSetAndPolled()
         {
             using (var standIn = new StandInDisplay(0, new[] { 2 }))
             using (var manager = new DisplayConnectionManager())
@@ -55,7 +58,7 @@ namespace DisplayInfo.Tests
                 var state = standIn[2];
                 state.PackedTemperatures = true;
                 state.IsPowerOn = false;
-                using (var display = manager.ConnectToDisplay(P3, $"Host=127.0.0.1;Port={standIn.Port};Monitor Id=2"))
+                using (var display = await manager.ConnectToDisplayAsync(P3, $"Host=127.0.0.1;Port={standIn.Port};Monitor Id=2"))
                 {
                     Assert.Equal(state.Model, ((IDisplayHasModel)display).Model);
                     var power = (IDisplayHasPowerState)display;
@@ -79,6 +82,8 @@ namespace DisplayInfo.Tests
                     scan.ReverseScan = ReverseScan.On;
                     Assert.Equal(2, state.ScanInversion);
                     Assert.Equal(ReverseScan.On, scan.ReverseScan);
+                    ((IDisplayHasSafeDefaults)display).SetDisplayDefaults();
+                    Assert.Equal(2, state.StandbyMode);
                 }
             }
         }
