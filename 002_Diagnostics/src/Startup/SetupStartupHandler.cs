@@ -24,7 +24,7 @@ namespace Diagnostics.Startup
         /// Execute our setup process. This is triggered post installation in order to intialise
         /// things required on first run.
         /// </summary>
-        /// <returns>True if application should stay, otherwise false</returns>
+        /// <returns>True, as the job is done and the application should exit</returns>
         public Boolean Startup()
         {
             // Setup must not fail installation, so any error from PCI inspection is only traced

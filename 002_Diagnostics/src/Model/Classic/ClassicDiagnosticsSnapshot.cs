@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Diagnostics.Inspectors.GraphicsCards;
 using Diagnostics.Model.Classic.Snapshots;
+using Diagnostics.Providers;
 using Diagnostics.Shared.Services;
 
 namespace Diagnostics.Model.Classic
@@ -75,7 +76,7 @@ namespace Diagnostics.Model.Classic
                     diagnostics.DeviceTree.Chassis.Add(chassis);
                 }
 
-                var card = IdentifyCard(classicCard, hardwareInformationService);
+                var card = DeviceTreeProvider.IdentifyCard(classicCard.DeviceIds ?? new List<int>(), classicCard.SubsystemDeviceIds ?? new List<int>(), hardwareInformationService);
                 if (card == null)
                     continue;
 
@@ -89,33 +90,6 @@ namespace Diagnostics.Model.Classic
                 diagnostics.RawFiles[rawFile.Name] = rawFile.Content;
 
             return new SystemDiagnosticsSnapshot { MetaData = metaData, Snapshot = diagnostics };
-        }
-
-        private static CardDiagnostics IdentifyCard(ClassicCardSnapshot classicCard, IHardwareInformationService hardwareInformationService)
-        {
-            var deviceIds = classicCard.DeviceIds ?? new List<int>();
-            var subsystemDeviceIds = classicCard.SubsystemDeviceIds ?? new List<int>();
-
-            var displayCard = hardwareInformationService.GetDisplayCardByDeviceIds(deviceIds);
-            if (displayCard != null)
-                return new GraphicsCardDiagnostics { CardName = displayCard.Name, Information = displayCard, DeviceCode = displayCard.DeviceCode.ToString("X4") };
-
-            var captureCard = hardwareInformationService.GetCaptureCardByDeviceIds(deviceIds);
-            if (captureCard != null)
-                return new CaptureCardDiagnostics { CardName = captureCard.Name, Information = captureCard };
-
-            var sqxCard = hardwareInformationService.GetSQXCardBySubsystemDeviceIds(subsystemDeviceIds);
-            if (sqxCard != null)
-            {
-                return new SqxCardDiagnostics
-                {
-                    CardName = sqxCard.Name,
-                    Information = sqxCard,
-                    DeviceCode = subsystemDeviceIds.First(id => sqxCard.Devices.Any(device => device.DeviceCode == id))
-                };
-            }
-
-            return null;
         }
     }
 }

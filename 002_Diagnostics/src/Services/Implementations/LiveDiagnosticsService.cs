@@ -208,24 +208,25 @@ namespace Diagnostics.Services.Implementations
             ThrowIfDisposed();
             ThrowIfNotInitialised();
 
-            // This writes into the shared diagnostics without taking _syncRoot, so it can run
-            // alongside the update loop; the snapshot returned afterwards is the same live object,
-            // not a copy.
-            if (_displayConnections != null)
+            // The snapshot returned is the same live object, not a copy.
+            lock (_syncRoot)
             {
-                foreach (var kvp in _displayConnections)
+                if (_displayConnections != null)
                 {
-                    _systemDiagnostics.VideoWall.DisplayDetails[kvp.Key] = SavedDisplay.FromDisplay(kvp.Value);
+                    foreach (var kvp in _displayConnections)
+                    {
+                        _systemDiagnostics.VideoWall.DisplayDetails[kvp.Key] = SavedDisplay.FromDisplay(kvp.Value);
+                    }
                 }
-            }
 
-            return new SystemDiagnosticsSnapshot()
-            {
-                MetaData = new SystemDiagnosticsSnapshot.SnapshotMetadata(
-                    string.Format("Diagnostic Suite v{0}", _currentVersion),
-                    DateTime.Now),
-                Snapshot = GetDiagnostics()
-            };
+                return new SystemDiagnosticsSnapshot()
+                {
+                    MetaData = new SystemDiagnosticsSnapshot.SnapshotMetadata(
+                        string.Format("Diagnostic Suite v{0}", _currentVersion),
+                        DateTime.Now),
+                    Snapshot = GetDiagnostics()
+                };
+            }
         }
 
         /// <summary>
@@ -243,19 +244,26 @@ namespace Diagnostics.Services.Implementations
 
             lock (_syncRoot)
             {
+                // The raw files of this snapshot go into a copy of the live diagnostics, so that
+                // later snapshots and transfers do not carry them.
+                var fullDiagnostics = new SystemDiagnostics()
+                {
+                    VideoWall = _systemDiagnostics.VideoWall,
+                    Software = _systemDiagnostics.Software,
+                    Hardware = _systemDiagnostics.Hardware,
+                    DeviceTree = _systemDiagnostics.DeviceTree,
+                    EventLogs = _systemDiagnostics.EventLogs,
+                    RawFiles = new Dictionary<string, byte[]>(_systemDiagnostics.RawFiles)
+                };
+
                 var exporter = new DiagToolExporter();
-                // RawFiles.Add throws on a duplicate key, so calling this a second time on the
-                // same instance fails once "DiagToolDump.zip" is already present.
-                _systemDiagnostics.RawFiles.Add("DiagToolDump.zip", exporter.GetDiagToolZip(includeMemoryDump, includeRecentMiniDumps));
+                fullDiagnostics.RawFiles.Add("DiagToolDump.zip", exporter.GetDiagToolZip(includeMemoryDump, includeRecentMiniDumps));
 
                 // Manually add some raw diagnostic outputs.
                 foreach (var kvp in _gpuInspector.GetRawDiagnostics())
-                    _systemDiagnostics.RawFiles.Add(kvp.Key, kvp.Value);
+                    fullDiagnostics.RawFiles.Add(kvp.Key, kvp.Value);
 
-                // ToList materialises the provider's results before any are added, and a key
-                // already in RawFiles, including one added by the GPU inspector just above, makes
-                // Add throw.
-                _logFileProvider.ProvideDiagnostics().ToList().ForEach(x => _systemDiagnostics.RawFiles.Add(x.Key, x.Value));
+                _logFileProvider.ProvideDiagnostics().ToList().ForEach(x => fullDiagnostics.RawFiles.Add(x.Key, x.Value));
 
                 if (_displayConnections != null)
                 {
@@ -265,14 +273,14 @@ namespace Diagnostics.Services.Implementations
                     }
                 }
 
-                // The snapshot holds the live diagnostics object, so the update loop keeps
-                // changing its contents after the lock is released.
+                // The snapshot shares the live parts, so the update loop keeps changing their
+                // contents after the lock is released.
                 return new SystemDiagnosticsSnapshot()
                 {
                     MetaData = new SystemDiagnosticsSnapshot.SnapshotMetadata(
                         string.Format("Diagnostic Suite v{0}", _currentVersion),
                         DateTime.Now),
-                    Snapshot = _systemDiagnostics
+                    Snapshot = fullDiagnostics
                 };
             }
         }
@@ -391,8 +399,11 @@ namespace Diagnostics.Services.Implementations
                         // set.
                         await Task.Delay(100);
                         display = _displayConnectionManager.ConnectToDisplay(screenIndex);
-                        _displayConnections[screenIndex] = display;
-                        _systemDiagnostics.VideoWall.DisplayDetails[screenIndex] = SavedDisplay.FromDisplay(display);
+                        lock (_syncRoot)
+                        {
+                            _displayConnections[screenIndex] = display;
+                            _systemDiagnostics.VideoWall.DisplayDetails[screenIndex] = SavedDisplay.FromDisplay(display);
+                        }
                     }
                     catch
                     {
@@ -608,8 +619,9 @@ namespace Diagnostics.Services.Implementations
                 gpu.ReadHardwareInformation(_hardwareMonitor?.GPUs?.FirstOrDefault(hardware => gpu.CardDevices.Any(gpuDev => hardware.GetLocation().Bus == gpuDev.Entry.Address.Bus)));
 
                 // Search for driver status.
-                string device_subsys = $"&SUBSYS_{gpu.Information.DeviceCode:X4}DADA&";
-                var device_status = gpu.CardDevices.FirstOrDefault(device => device.DeviceDriver?.DeviceId != null && device.DeviceDriver.DeviceId.Contains(device_subsys))?.DeviceDriver;
+                // A card unknown to the hardware information has no device code to search for.
+                string device_subsys = $"&SUBSYS_{gpu.Information?.DeviceCode:X4}DADA&";
+                var device_status = gpu.CardDevices.FirstOrDefault(device => gpu.Information != null && device.DeviceDriver?.DeviceId != null && device.DeviceDriver.DeviceId.Contains(device_subsys))?.DeviceDriver;
                 if (device_status != null)
                 {
                     gpu.DriverStatusCode = device_status.ConfigManagerErrorCode;
@@ -655,7 +667,7 @@ namespace Diagnostics.Services.Implementations
                 captureCard.ReadHardwareInformation(_hardwareMonitor?.Vision?.FirstOrDefault(hardware => captureCard.CardDevices.Any(captureDev => hardware.GetLocation().Bus == captureDev.Entry.Address.Bus)));
 
                 // Search for driver status.
-                var device_status = captureCard.CardDevices.FirstOrDefault(device => device.DeviceDriver?.DeviceId != null && device.DeviceDriver.DeviceId.Contains(captureCard.Information.DeviceCodeString))?.DeviceDriver;
+                var device_status = captureCard.CardDevices.FirstOrDefault(device => captureCard.Information != null && device.DeviceDriver?.DeviceId != null && device.DeviceDriver.DeviceId.Contains(captureCard.Information.DeviceCodeString))?.DeviceDriver;
                 if (device_status != null)
                 {
                     captureCard.DriverStatusCode = device_status.ConfigManagerErrorCode;
@@ -691,7 +703,7 @@ namespace Diagnostics.Services.Implementations
                 decodeCard.ReadHardwareInformation(_hardwareMonitor?.SQX?.FirstOrDefault(hardware => decodeCard.CardDevices.Any(decodeDev => hardware.GetLocation().Bus == decodeDev.Entry.Address.Bus)));
 
                 // Search for driver status.
-                var device_status = decodeCard.CardDevices.FirstOrDefault(device => device.DeviceDriver?.DeviceId != null && device.DeviceDriver.DeviceId.Contains(decodeCard.Information.DeviceCodeString))?.DeviceDriver;
+                var device_status = decodeCard.CardDevices.FirstOrDefault(device => decodeCard.Information != null && device.DeviceDriver?.DeviceId != null && device.DeviceDriver.DeviceId.Contains(decodeCard.Information.DeviceCodeString))?.DeviceDriver;
                 if (device_status != null)
                 {
                     decodeCard.DriverStatusCode = device_status.ConfigManagerErrorCode;

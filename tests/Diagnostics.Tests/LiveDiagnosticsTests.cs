@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Diagnostics.Inspectors.Pci;
+using Diagnostics.Model;
+using Diagnostics.Providers;
+using Diagnostics.Services.Implementations;
+using Xunit;
+
+namespace Diagnostics.Tests
+{
+    /// <summary>
+    /// The live diagnostics of this machine, over the inspector stand-ins. The tests share process-wide
+    /// environment variables, so they stay in this one class.
+    /// </summary>
+    public sealed class LiveDiagnosticsTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "LiveDiagnosticsTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string _appData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public LiveDiagnosticsTests()
+        {
+            Directory.CreateDirectory(_folder);
+            // Mono's application data folder.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _appData);
+            Environment.SetEnvironmentVariable(PciInspector.TreeFileVariable, null);
+            Directory.Delete(_folder, true);
+        }
+
+        private static PciTreeNode Node(int bus, int deviceId, int subsystemDeviceId = 0, params PciTreeNode[] children)
+        {
+            return new PciTreeNode
+            {
+                Entry = new PciEntry { Address = new PciAddress { Bus = bus }, DeviceId = deviceId, SubsystemDeviceId = subsystemDeviceId },
+                Children = children.ToList()
+            };
+        }
+
+        [Fact]
+        public void DeviceTreeMapsBackplanesToChassisAndIdentifiesTheCardsInTheirSlots()
+        {
+            // The catalogue's EX6 backplane: switch chip 34340 with 8 downstream ports.
+            var ports = Enumerable.Range(0, 8).Select(port => Node(3, 0x8000 + port)).ToArray();
+            ports[0].Children.Add(Node(4, 0x1111, 0, Node(5, 4660), Node(5, 4661)));  // a graphics card behind its own bridge
+            ports[1].Children.Add(Node(6, 9999));                                      // unknown to the catalogue
+            ports[2].Children.Add(Node(7, 1, 1281));                                   // an SQX card by its subsystem id
+            var tree = new List<PciTreeNode> { Node(0, 0x2000, 0, Node(1, 0x2001), Node(2, 34340, 0, ports)) };
+
+            SystemDeviceTreeDiagnostics deviceTree;
+            using (var provider = new DeviceTreeProvider(EmbeddedXmlHardwareInformationService.Create(), tree))
+                deviceTree = provider.ProvideDiagnostics();
+
+            var chassis = Assert.Single(deviceTree.Chassis);
+            Assert.Equal(0, chassis.Index);
+            Assert.Equal("EX6 backplane", chassis.Information.Name);
+            var gpu = deviceTree.FindCard<GraphicsCardDiagnostics>(0, 0);
+            Assert.Equal("Graphics card", gpu.CardName);
+            Assert.Same(chassis, gpu.Chassis);
+            Assert.Equal(new[] { 4, 5, 5 }, gpu.CardDevices.Select(device => device.Entry.Address.Bus));
+            Assert.Equal(1281, deviceTree.FindCard<SqxCardDiagnostics>(0, 2).DeviceCode);
+            Assert.Equal(2, deviceTree.Cards.Count);
+        }
+
+        [Fact]
+        public void OperatingSystemAndLogFilesAreReadFromThisMachine()
+        {
+            Directory.CreateDirectory(Path.Combine(_folder, "DiagnosticSuite"));
+            File.WriteAllText(Path.Combine(_folder, "DiagnosticSuite", "Diagnostics.log"), "started");
+            File.WriteAllText(Path.Combine(_folder, "DiagnosticSuite", "notes.txt"), "");
+
+            using (var osProvider = new OperatingSystemDiagnosticsProvider())
+            using (var logFileProvider = new LogFileProvider())
+            {
+                Assert.Equal(Environment.OSVersion.Version, osProvider.ProvideDiagnostics().Version);
+                var log = Assert.Single(logFileProvider.ProvideDiagnostics());
+                Assert.Equal("Diagnostics.log", log.Key);
+                Assert.Equal("started", System.Text.Encoding.UTF8.GetString(log.Value));
+            }
+        }
+    }
+}
