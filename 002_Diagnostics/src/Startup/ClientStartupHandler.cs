@@ -29,7 +29,7 @@ namespace Diagnostics.Startup
         /// Execute client startup mode, launching a main window, which will be connected
         /// to the specified remote host.
         /// </summary>
-        /// <returns>True if application should stay, otherwise false</returns>
+        /// <returns>False, as the shown window keeps the application running</returns>
         public Boolean Startup()
         {
             var remote = EmbeddedXmlHardwareInformationService.Create();

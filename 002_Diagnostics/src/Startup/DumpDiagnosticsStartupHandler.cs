@@ -29,7 +29,7 @@ namespace Diagnostics.Startup
         /// <summary>
         /// Dump the contents of a snapshot file and automatically browse.
         /// </summary>
-        /// <returns>True if application should stay, otherwise false</returns>
+        /// <returns>True, as the job is done and the application should exit</returns>
         public Boolean Startup()
         {
             var dialog = new OpenFileDialog

@@ -29,7 +29,7 @@ namespace Diagnostics.Startup
         /// we have an active connection to a diagnostic service (either live or remote if available).
         /// After printing, exit the application.
         /// </summary>
-        /// <returns>True if application should stay, otherwise false</returns>
+        /// <returns>True, as the job is done and the application should exit</returns>
         public Boolean Startup()
         {
             IDiagnosticsService diagnosticsService;

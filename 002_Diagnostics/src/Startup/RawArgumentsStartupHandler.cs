@@ -26,7 +26,7 @@ namespace Diagnostics.Startup
         /// Launch the application, using the specified raw command line arguments, and map
         /// them to appropriate action for startup.
         /// </summary>
-        /// <returns>True if application should stay, otherwise false</returns>
+        /// <returns>False, as the shown window keeps the application running</returns>
         public Boolean Startup()
         {
             // The arguments are rejoined with single spaces so a file path split at its spaces by

@@ -30,7 +30,7 @@ namespace Diagnostics.Startup
         /// Execute server startup mode, launching a remote service, which will monitor
         /// the given port for incoming diagnostic requests from clients.
         /// </summary>
-        /// <returns>True if application should stay, otherwise false</returns>
+        /// <returns>False, as the shown window keeps the application running</returns>
         public Boolean Startup()
         {
             var settingsService = DiskSettingsService.Create();

@@ -77,15 +77,14 @@ namespace Diagnostics.Services.Implementations
                 Message = "This may take several minutes and will generate a significantly larger snapshot file than a normal system snapshot. Additionally you may attach recent memory dumps to help our engineers diagnose internal driver issues."
             };
 
-            // The dialog is shown and hidden against this service instance, not the registered
-            // context, so both calls must pass the same object.
-            await this._dialogCoordinator.ShowMetroDialogAsync(this, dialog);
+            // The dialog is shown and hidden over the registered context, as every other prompt is.
+            await this._dialogCoordinator.ShowMetroDialogAsync(_context, dialog);
             // The tuple comes straight from the custom dialog; its two flags are defined by
             // SaveDiagnosticSnapshotDialog, not by this method.
             var result = await dialog.WaitForButtonPressAsync();
             // Hiding waits for the button press first, so the dialog stays open until the user
             // answers.
-            await this._dialogCoordinator.HideMetroDialogAsync(this, dialog);
+            await this._dialogCoordinator.HideMetroDialogAsync(_context, dialog);
             return result;
         }
 
