@@ -18,16 +18,19 @@ namespace Diagnostics.Tests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "LiveDiagnosticsTests_" + Guid.NewGuid().ToString("N"));
         private readonly string _appData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private readonly string _logFile;
 
         public LiveDiagnosticsTests()
         {
             Directory.CreateDirectory(_folder);
-            // Mono's application data folder.
+            // Mono's application data folder; Windows keeps its own, where the log is removed again.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _folder);
+            _logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DiagnosticSuite", Path.GetFileName(_folder) + ".log");
         }
 
         public void Dispose()
         {
+            File.Delete(_logFile);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _appData);
             Environment.SetEnvironmentVariable(PciInspector.TreeFileVariable, null);
             Directory.Delete(_folder, true);
@@ -40,6 +43,12 @@ namespace Diagnostics.Tests
                 Entry = new PciEntry { Address = new PciAddress { Bus = bus }, DeviceId = deviceId, SubsystemDeviceId = subsystemDeviceId },
                 Children = children.ToList()
             };
+        }
+
+        private void WriteLog()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_logFile));
+            File.WriteAllText(_logFile, "started");
         }
 
         [Fact]
@@ -70,17 +79,14 @@ namespace Diagnostics.Tests
         [Fact]
         public void OperatingSystemAndLogFilesAreReadFromThisMachine()
         {
-            Directory.CreateDirectory(Path.Combine(_folder, "DiagnosticSuite"));
-            File.WriteAllText(Path.Combine(_folder, "DiagnosticSuite", "Diagnostics.log"), "started");
-            File.WriteAllText(Path.Combine(_folder, "DiagnosticSuite", "notes.txt"), "");
+            WriteLog();
 
             using (var osProvider = new OperatingSystemDiagnosticsProvider())
             using (var logFileProvider = new LogFileProvider())
             {
                 Assert.Equal(Environment.OSVersion.Version, osProvider.ProvideDiagnostics().Version);
-                var log = Assert.Single(logFileProvider.ProvideDiagnostics());
-                Assert.Equal("Diagnostics.log", log.Key);
-                Assert.Equal("started", System.Text.Encoding.UTF8.GetString(log.Value));
+                var logs = logFileProvider.ProvideDiagnostics().ToDictionary(log => log.Key, log => log.Value);
+                Assert.Equal("started", System.Text.Encoding.UTF8.GetString(logs[Path.GetFileName(_logFile)]));
             }
         }
     }
