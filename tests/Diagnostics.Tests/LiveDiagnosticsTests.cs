@@ -6,6 +6,7 @@ using Diagnostics.Inspectors.Pci;
 using Diagnostics.Model;
 using Diagnostics.Providers;
 using Diagnostics.Services.Implementations;
+using Diagnostics.Startup;
 using Xunit;
 
 namespace Diagnostics.Tests
@@ -88,6 +89,15 @@ namespace Diagnostics.Tests
                 var logs = logFileProvider.ProvideDiagnostics().ToDictionary(log => log.Key, log => log.Value);
                 Assert.Equal("started", System.Text.Encoding.UTF8.GetString(logs[Path.GetFileName(_logFile)]));
             }
+        }
+
+        [Fact]
+        public void SetupEndsTheProgramEvenWhenThePciInspectorFails()
+        {
+            Environment.SetEnvironmentVariable(PciInspector.TreeFileVariable, Path.Combine(_folder, "missing.xml"));
+
+            Assert.Throws<FileNotFoundException>(() => new PciInspector().GetAllEntries());
+            Assert.True(new SetupStartupHandler(new SetupOptions()).Startup());
         }
     }
 }
