@@ -75,7 +75,7 @@ namespace DisplayInfo.Wcf
             return (IDisplay)ProxyGenerator.CreateInterfaceProxyWithoutTarget(typeof(IDisplay), interfaces, new SavedValuesInterceptor(Values));
         }
 
-        private static object ToStoredValue(object value, Type propertyType)
+        internal static object ToStoredValue(object value, Type propertyType)
         {
             if (value == null || value is string || !(value is IEnumerable))
                 return value;
@@ -89,7 +89,7 @@ namespace DisplayInfo.Wcf
         /// <summary>
         /// The values are enums of this library, their arrays, strings, string arrays and primitives.
         /// </summary>
-        private static IEnumerable<Type> GetKnownTypes()
+        internal static IEnumerable<Type> GetKnownTypes()
         {
             return typeof(IDisplay).Assembly.GetExportedTypes()
                 .Where(type => type.IsEnum)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.ServiceModel;
 using System.Threading;
@@ -165,6 +166,10 @@ namespace Diagnostics.Services.Implementations
             private int _nextDisplayId;
             private readonly IDiagnosticsService _hostedDiagnosticsService;
             private readonly ConcurrentDictionary<int, ReferenceCounted<DisplayProxy>> _displays;
+            /// <summary>
+            /// The clients that connected to a display; they hear of every display's events.
+            /// </summary>
+            private readonly ConcurrentDictionary<IRemoteDisplayCallback, bool> _callbacks;
 
             public LiveDiagnosticsWrapper(IDiagnosticsService hostedDiagnosticsService)
             {
@@ -174,6 +179,7 @@ namespace Diagnostics.Services.Implementations
                 _nextDisplayId = 1;
                 _hostedDiagnosticsService = hostedDiagnosticsService;
                 _displays = new ConcurrentDictionary<int, ReferenceCounted<DisplayProxy>>();
+                _callbacks = new ConcurrentDictionary<IRemoteDisplayCallback, bool>();
             }
 
             public ServiceMode GetServiceMode()
@@ -280,17 +286,22 @@ namespace Diagnostics.Services.Implementations
 
             #region IRemoteDisplayConnectionHandler Implementation
 
+            /// <summary>
+            /// The asynchronous operation, waited for.
+            /// </summary>
             public int ConnectToDisplay(int screenIndex)
             {
                 ThrowIfDisposed();
 
-                throw new NotSupportedException();
+                return ConnectToDisplayAsync(screenIndex).GetAwaiter().GetResult();
             }
 
             public async Task<int> ConnectToDisplayAsync(int screenIndex)
             {
                 ThrowIfDisposed();
 
+                // The caller's channel is known only while its call has not yet awaited.
+                var callback = OperationContext.Current?.GetCallbackChannel<IRemoteDisplayCallback>();
                 try
                 {
                     DisplayScreenInfo screen = await _hostedDiagnosticsService.TryGetDisplayByScreenAsync(screenIndex);
@@ -303,6 +314,8 @@ namespace Diagnostics.Services.Implementations
                     if (screen.Display == null)
                         throw new InvalidOperationException("Something went wrong while trying to read the display");
 
+                    if (callback != null)
+                        _callbacks.TryAdd(callback, true);
                     return CreateOrFindDisplayIndex(screen.Display);
                 }
                 catch (Exception ex)
@@ -420,6 +433,8 @@ namespace Diagnostics.Services.Implementations
                     {
                         ReferenceCounted<DisplayProxy> discard;
                         _displays.TryRemove(displayId, out discard);
+                        display.Object.Display.ConnectionLost -= OnDisplayConnectionLost;
+                        display.Object.Display.PropertyChanged -= OnDisplayPropertyChanged;
                     }
                 }
                 catch (Exception ex)
@@ -455,11 +470,15 @@ namespace Diagnostics.Services.Implementations
                 foreach (var item in _displays)
                 {
                     if (item.Value.Object.Display == display)
+                    {
+                        item.Value.AddReference();
                         return item.Key;
+                    }
                 }
 
                 var proxy = new DisplayProxy(display);
                 display.ConnectionLost += OnDisplayConnectionLost;
+                display.PropertyChanged += OnDisplayPropertyChanged;
                 var wrapper = new ReferenceCounted<DisplayProxy>(proxy);
 
                 int id = Interlocked.Increment(ref _nextDisplayId);
@@ -470,12 +489,36 @@ namespace Diagnostics.Services.Implementations
 
             private void OnDisplayConnectionLost(object sender, EventArgs e)
             {
-                var callback = OperationContext.Current.GetCallbackChannel<IRemoteDisplayCallback>();
+                NotifyClients(sender, (callback, id) => callback.DisplayConnectionLost(id));
+            }
+
+            private void OnDisplayPropertyChanged(object sender, PropertyChangedEventArgs e)
+            {
+                NotifyClients(sender, (callback, id) => callback.DisplayPropertyChanged(id, e.PropertyName));
+            }
+
+            /// <summary>
+            /// Tells the clients of an event of the given display; a client that has gone is
+            /// forgotten.
+            /// </summary>
+            private void NotifyClients(object display, Action<IRemoteDisplayCallback, int> notify)
+            {
                 foreach (var item in _displays)
                 {
-                    if (item.Value.Object == sender)
+                    if (item.Value.Object.Display == display)
                     {
-                        callback.DisplayConnectionLost(item.Key);
+                        foreach (var callback in _callbacks.Keys)
+                        {
+                            try
+                            {
+                                notify(callback, item.Key);
+                            }
+                            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException || ex is ObjectDisposedException)
+                            {
+                                bool discard;
+                                _callbacks.TryRemove(callback, out discard);
+                            }
+                        }
                         break;
                     }
                 }
