@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.ServiceModel;
 using Diagnostics.Model;
-using DisplayInfo.Wcf;
 using DisplayInfo.Wcf.Remote;
 
 namespace Diagnostics.Services
@@ -12,7 +11,6 @@ namespace Diagnostics.Services
     /// screens' displays through <see cref="IRemoteDisplayConnectionHandler"/>.
     /// </summary>
     [ServiceContract(CallbackContract = typeof(IRemoteDisplayCallback))]
-    [ServiceKnownType(nameof(DisplayProxy.GetKnownTypes), typeof(DisplayProxy))]
     public interface IRemoteDiagnosticsService
         : IRemoteDisplayConnectionHandler
     {
