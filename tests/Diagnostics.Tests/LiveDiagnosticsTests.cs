@@ -7,12 +7,14 @@ using Diagnostics.Model;
 using Diagnostics.Providers;
 using Diagnostics.Services.Implementations;
 using Diagnostics.Startup;
+using DisplayInfo;
 using Xunit;
 
 namespace Diagnostics.Tests
 {
     /// <summary>
-    /// The live diagnostics of this machine, over the inspector stand-ins. The tests share process-wide
+    /// The live diagnostics of this machine, over the inspector stand-ins (the service itself on
+    /// Windows only). The tests share process-wide
     /// environment variables, so they stay in this one class.
     /// </summary>
     public sealed class LiveDiagnosticsTests : IDisposable
@@ -91,6 +93,46 @@ namespace Diagnostics.Tests
             }
         }
 
+        private LiveDiagnosticsService StartService()
+        {
+            var settings = new DiskSettingsService(Path.Combine(_folder, "SettingsDatabase.xml"));
+            // The update loop must not wake before the service is disposed.
+            settings.SetRefreshDelay(TimeSpan.FromMinutes(10));
+            var service = new LiveDiagnosticsService(settings, EmbeddedXmlHardwareInformationService.Create(), () => new DisplayConnectionManager(), new Version(1, 8));
+            service.Initialise();
+            return service;
+        }
+
+        [WindowsFact]
+        public void InitialiseGathersThisMachine()
+        {
+            using (var service = StartService())
+            {
+                var diagnostics = service.GetDiagnostics();
+
+                Assert.Equal(Environment.OSVersion.Version, diagnostics.Software.OperatingSystem.Version);
+                Assert.Equal(Environment.MachineName, diagnostics.Hardware.Machine.ComputerName);
+                Assert.Empty(diagnostics.DeviceTree.Chassis);
+                Assert.NotNull(diagnostics.VideoWall.DesktopSnapshot);
+            }
+        }
+
+        [WindowsFact]
+        public void FullSnapshotsCarryTheLogsAndLeaveTheLiveDiagnosticsAlone()
+        {
+            WriteLog();
+
+            using (var service = StartService())
+            {
+                var first = service.GetFullDiagnosticSnapshot(false, false);
+                var second = service.GetFullDiagnosticSnapshot(true, true);
+
+                Assert.Contains("DiagToolDump.zip", first.Snapshot.RawFiles.Keys);
+                Assert.Contains(Path.GetFileName(_logFile), second.Snapshot.RawFiles.Keys);
+                Assert.Empty(service.GetDiagnosticsSnapshot().Snapshot.RawFiles);
+            }
+        }
+
         [Fact]
         public void SetupEndsTheProgramEvenWhenThePciInspectorFails()
         {
@@ -98,6 +140,19 @@ namespace Diagnostics.Tests
 
             Assert.Throws<FileNotFoundException>(() => new PciInspector().GetAllEntries());
             Assert.True(new SetupStartupHandler(new SetupOptions()).Startup());
+        }
+    }
+
+    /// <summary>
+    /// A test of the live diagnostics service, which holds WPF identification windows: Mono here
+    /// cannot load it, so it runs on Windows only.
+    /// </summary>
+    public sealed class WindowsFactAttribute : FactAttribute
+    {
+        public WindowsFactAttribute()
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+                Skip = "WPF does not load under Mono";
         }
     }
 }
