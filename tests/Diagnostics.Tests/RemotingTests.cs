@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Diagnostics.Model;
@@ -14,6 +15,7 @@ using Diagnostics.ViewModels;
 using Diagnostics.ViewModels.Services;
 using DisplayInfo;
 using DisplayInfo.Utilities;
+using DisplayInfo.Wcf;
 using DisplayStandIn;
 using Xunit;
 
@@ -121,6 +123,31 @@ namespace Diagnostics.Tests
                 finally
                 {
                     Environment.SetEnvironmentVariable(NetworkUtilities.WakeOnLanEndPointVariable, null);
+                }
+            }
+        }
+
+        [Fact]
+        public void DisplayManagementClientConnectsToAScreenThroughTheHost()
+        {
+            // The diagnostics server serves the display-management contract too, so it stands as
+            // the host here: the host's named pipe does not run under Mono.
+            using (var manager = new DisplayConnectionManager())
+            using (var display = manager.ConnectToDisplay("Dummy", "Host=127.0.0.1;Port=1000"))
+            {
+                _server = new ServerDiagnosticsService("127.0.0.1", _port, new ScreenBackEnd(display));
+                _server.Initialise();
+                var host = new RemoteDisplayConnectionManager(new EndpointAddress($"net.tcp://127.0.0.1:{_port}/Diagnostics"), new NetTcpBinding(SecurityMode.None));
+                try
+                {
+                    Assert.True(host.IsScreenSupported(0) && host.IsScreenConfigured(0));
+                    var remote = host.ConnectToDisplay(0);
+                    Assert.Equal("Dummy Corp", ((IDisplayHasManufacturer)remote).Manufacturer);
+                    remote.Dispose();
+                }
+                finally
+                {
+                    Task.Run(() => host.Dispose());
                 }
             }
         }
