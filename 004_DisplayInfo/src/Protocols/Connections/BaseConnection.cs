@@ -107,11 +107,11 @@ namespace DisplayInfo.Protocols.Connections
 		/// <param name="action">The action to run on one thread at a time.</param>
 		protected void WithLock([NotNull] Action action)
 		{
+			// Acquired before the try: a wait that fails or is aborted (a display's poll thread on
+			// dispose) holds no mutex to release.
+			AquireLock();
 			try
 			{
-				// Acquired inside the try so the finally always releases; if WaitOne throws,
-				// releasing an unowned mutex will throw as well.
-				AquireLock();
 				// The system mutex guards across processes, the monitor across threads in this
 				// one.
 				lock (_syncRoot)
@@ -129,9 +129,9 @@ namespace DisplayInfo.Protocols.Connections
 		/// <param name="action">The action to run on one thread at a time.</param>
 		protected T WithLock<T>([NotNull] Func<T> action)
 		{
+			AquireLock();
 			try
 			{
-				AquireLock();
 				lock (_syncRoot)
 					return action.Invoke();
 			}
