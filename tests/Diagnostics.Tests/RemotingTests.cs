@@ -8,8 +8,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Diagnostics.Model;
 using Diagnostics.Model.Exporter;
+using Diagnostics.Sdk.Alarms;
+using Diagnostics.Sdk.Validation;
 using Diagnostics.Services;
 using Diagnostics.Services.Implementations;
+using Diagnostics.Shared.Alarms.Sinks;
 using Diagnostics.Shared.Services;
 using Diagnostics.ViewModels;
 using Diagnostics.ViewModels.Services;
@@ -168,6 +171,30 @@ namespace Diagnostics.Tests
                 Assert.Equal("Failed to Connect", new ErrorViewModel(ex).ErrorHeading);
         }
 
+        [Fact]
+        public void AlarmsReachTheListenerAndAreDroppedWhenNoOneListens()
+        {
+            var address = new Uri($"net.tcp://127.0.0.1:{_port}/DiagnosticSuite");
+            var sink = new WcfAlarmSink(address, new NetTcpBinding(SecurityMode.None));
+            var alarm = new Alarm(new AlarmSource(AlarmSourceType.GraphicsCard, 1), ValidationRule.TemperatureRule, ValidationStatus.Error, "Too hot");
+            var listener = new AlarmListener();
+            var host = new ServiceHost(listener);
+            host.AddServiceEndpoint(typeof(IAlarmListener), new NetTcpBinding(SecurityMode.None), address);
+            host.Open();
+            try
+            {
+                sink.Publish(new[] { alarm });
+                Assert.True(listener.Received.Wait(5000));
+                Assert.Equal(alarm.Source, Assert.Single(listener.Alarms).Source);
+            }
+            finally
+            {
+                host.Close();
+            }
+
+            sink.Publish(new[] { alarm });
+        }
+
         private ClientDiagnosticsService Connect(IDiagnosticsService served)
         {
             _server = new ServerDiagnosticsService("127.0.0.1", _port, served);
@@ -198,6 +225,19 @@ namespace Diagnostics.Tests
                 {
                     listener.Stop();
                 }
+            }
+        }
+
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+        private sealed class AlarmListener : IAlarmListener
+        {
+            public readonly ManualResetEventSlim Received = new ManualResetEventSlim();
+            public Alarm[] Alarms;
+
+            public void Publish(Alarm[] alarms)
+            {
+                Alarms = alarms;
+                Received.Set();
             }
         }
 
