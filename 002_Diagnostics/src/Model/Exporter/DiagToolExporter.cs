@@ -43,8 +43,15 @@ namespace Diagnostics.Model.Exporter
                         var miniDumps = new DirectoryInfo(Path.Combine(windowsFolder, "Minidump"));
                         if (includeRecentMiniDumps && miniDumps.Exists)
                         {
-                            foreach (var miniDump in miniDumps.GetFiles("*.dmp").Where(file => DateTime.Now - file.LastWriteTime <= RecentMiniDumpAge))
-                                AddFile(zip, miniDump.FullName, "Minidump/" + miniDump.Name);
+                            try
+                            {
+                                foreach (var miniDump in miniDumps.GetFiles("*.dmp").Where(file => DateTime.Now - file.LastWriteTime <= RecentMiniDumpAge))
+                                    AddFile(zip, miniDump.FullName, "Minidump/" + miniDump.Name);
+                            }
+                            catch (UnauthorizedAccessException ex)
+                            {
+                                Trace.WriteLine($"The minidumps could not be listed: {ex.Message}");
+                            }
                         }
                     }
                 }
@@ -79,15 +86,26 @@ namespace Diagnostics.Model.Exporter
             }
         }
 
+        /// <summary>
+        /// Adds a file; one that is absent, or that this user may not read (the dumps are kept for
+        /// administrators), is left out.
+        /// </summary>
         private static void AddFile(ZipArchive zip, string path, string entryName)
         {
             if (!File.Exists(path))
                 return;
 
-            using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var entry = zip.CreateEntry(entryName).Open())
+            try
             {
-                file.CopyTo(entry);
+                using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var entry = zip.CreateEntry(entryName).Open())
+                {
+                    file.CopyTo(entry);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                Trace.WriteLine($"{path} could not be read: {ex.Message}");
             }
         }
     }
