@@ -2,11 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using Diagnostics.Model;
-using Diagnostics.Sdk.Validation;
 using Diagnostics.Services.Implementations;
 using Diagnostics.Shared.Model;
-using Diagnostics.Shared.Model.HardwareInformation;
-using Diagnostics.Shared.Validation;
 using SDK.HWMonitorEasy;
 using SDK.HWMonitorManaged;
 using SDK.HWMonitorManaged.Native;
@@ -66,20 +63,6 @@ namespace Diagnostics.Tests
         }
 
         [Fact]
-        public void HardwareFieldRaisesItsRuleWhenTheReadingLeavesItsRange()
-        {
-            var sensors = new GraphicsCardSensors { Temperature = 60 };
-            sensors.SetupValidationRules(EmbeddedXmlHardwareInformationService.Create());
-
-            sensors.Revalidate();
-            Assert.Equal(ValidationRule.Okay, sensors.ValidationResults["Temperature"].Rule);
-
-            sensors.Temperature = 96;
-            sensors.Revalidate();
-            Assert.Equal(ValidationRule.TemperatureRule, sensors.ValidationResults["Temperature"].Rule);
-        }
-
-        [Fact]
         public void ReadingsComeFromTheMonitorUnlessItIsMissingOrFails()
         {
             var failingFan = new SimulatedSensor { Name = "FanSpeedMiddle", Values = new[] { 900 } };
@@ -113,25 +96,6 @@ namespace Diagnostics.Tests
                 Assert.Null(chassis.PowerSupply);
             }
             NativeWrapper.Simulation = null;
-        }
-
-        /// <summary>
-        /// Registers a reading as the graphics card page does.
-        /// </summary>
-        private sealed class GraphicsCardSensors : ValidatableViewModel
-        {
-            private float? _temperature;
-
-            public float? Temperature
-            {
-                get { return _temperature; }
-                set { ChangeAndNotify(ref _temperature, value); }
-            }
-
-            protected override void SetupValidationRulesOverride()
-            {
-                AddValidatedHardwareField(nameof(Temperature), GpuParameter.Temperature, new DisplayCardInformationModel { Name = "Graphics card" }, () => Temperature);
-            }
         }
     }
 }

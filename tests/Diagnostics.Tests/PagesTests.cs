@@ -10,6 +10,7 @@ using Diagnostics.Model;
 using Diagnostics.Sdk.Alarms;
 using Diagnostics.Sdk.Validation;
 using Diagnostics.Services.Implementations;
+using Diagnostics.Shared.Model.HardwareInformation;
 using Diagnostics.Shared.Alarms;
 using Diagnostics.Shared.Validation;
 using Diagnostics.Shared.Validation.Rules;
@@ -21,7 +22,8 @@ namespace Diagnostics.Tests
 {
     /// <summary>
     /// Pages built from a model as SystemDiagnosticsViewModel builds them. The chassis, graphics
-    /// and main window view models hold WPF-typed fields and do not load under Mono.
+    /// and main window view models hold WPF-typed fields and do not load under Mono; the limits
+    /// of the chassis readings are checked by the engine that the SQX card's temperatures take.
     /// </summary>
     public sealed class PagesTests
     {
@@ -59,18 +61,20 @@ namespace Diagnostics.Tests
         }
 
         [Fact]
-        public void SqxCardWithoutAnAddressOnAnyPortRaisesItsNetworkRules()
+        public void SqxCardRaisesItsNetworkRulesAndItsTemperatureAboveTheXmlLimitUntilMended()
         {
-            var card = new SqxCardDiagnostics();
+            var card = new SqxCardDiagnostics { Information = new SQXCardInformationModel { Name = "SQX card" }, BoardTemperature = 90 };
             card.PortDiagnostics[0].Type = "DHCP";
             AddCard(card);
             var page = Validated(new SqxCardPageViewModel(_diagnostics.DeviceTree));
             var source = page.AllSqxCards.Single().AlarmSource;
 
-            // The configured port has no address; the other one is not configured at all.
-            Assert.Equal(new[] { ValidationRule.InvalidIp, ValidationRule.NoIpConfigurationOnCard }, Alarms(page, source));
+            // The configured port has no address; the other one is not configured at all. The
+            // board is above the 85 degrees the limits XML gives the "SQX card".
+            Assert.Equal(new[] { ValidationRule.InvalidIp, ValidationRule.NoIpConfigurationOnCard, ValidationRule.SqxTemperatureRule }, Alarms(page, source));
 
             card.PortDiagnostics[0].Address = IPAddress.Parse("10.0.0.5");
+            card.BoardTemperature = 60;
             page.OnDiagnosticsUpdated(_diagnostics);
             page.Revalidate();
 
