@@ -79,31 +79,6 @@ namespace DisplayInfo
             return new DisplayConnectionString(protocol, connectionInfo);
         }
 
-        public override string ToString()
-        {
-            var parts = new List<string>();
-            if (Protocol != null)
-                parts.Add("Protocol=" + Protocol);
-
-            if (ConnectionInfo is TcpDisplayConnectionInfo tcp)
-            {
-                parts.Add("Host=" + tcp.Host);
-                parts.Add("Port=" + tcp.Port.ToString(CultureInfo.InvariantCulture));
-            }
-            else if (ConnectionInfo is SerialDisplayConnectionInfo serial)
-            {
-                parts.Add("SerialPort=" + serial.PortName);
-                parts.Add("Baud=" + serial.Baud.ToString(CultureInfo.InvariantCulture));
-                parts.Add("Parity=" + serial.Parity);
-                parts.Add("DataBits=" + serial.DataBits.ToString(CultureInfo.InvariantCulture));
-                parts.Add("StopBits=" + serial.StopBits);
-                parts.Add("Handshake=" + serial.Handshake);
-            }
-
-            parts.AddRange(ConnectionInfo.AdditionalParameters.Select(pair => pair.Key + "=" + pair.Value));
-            return string.Join(";", parts);
-        }
-
         private static string Take(Dictionary<string, string> pairs, string key)
         {
             string value;
