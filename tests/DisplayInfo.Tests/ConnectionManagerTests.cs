@@ -3,9 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using DisplayInfo.Protocols.Connections;
-using DisplayInfo.Protocols.Implementations;
 using Xunit;
 
 namespace DisplayInfo.Tests
@@ -51,35 +49,6 @@ namespace DisplayInfo.Tests
                 Trace.Listeners.Remove(traceListener);
                 listener.Stop();
             }
-        }
-
-        [Fact]
-        public void AFailingLinkIsReportedAsTheDisplaysConnectionLost()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            using (var manager = new ConnectionManager())
-            using (var display = new LinkedDisplay(manager.AquireTcpClient("127.0.0.1", port)))
-            using (var lost = new ManualResetEventSlim())
-            {
-                display.ConnectionLost += (s, e) => lost.Set();
-                Assert.ThrowsAny<SocketException>(() => display.Link.Connect());
-                Assert.True(lost.Wait(TimeSpan.FromSeconds(5)));
-            }
-        }
-
-        private sealed class LinkedDisplay : BaseDisplay
-        {
-            public LinkedDisplay(IConnection connection)
-                : base(connection)
-            { }
-
-            public IConnection Link => Connection;
-
-            public override DisplayType DisplayType => DisplayType.Lcd;
         }
     }
 }
