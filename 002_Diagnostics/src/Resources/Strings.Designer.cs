@@ -11,7 +11,7 @@ namespace Diagnostics.Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Strings {
+    public class Strings {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -25,7 +25,7 @@ namespace Diagnostics.Resources {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Diagnostics.Resources.Strings", typeof(Strings).Assembly);
@@ -40,7 +40,7 @@ namespace Diagnostics.Resources {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -52,7 +52,7 @@ namespace Diagnostics.Resources {
         /// <summary>
         ///   Looks up a localized string similar to OEM_SYSTEM_TAG Diagnostics.
         /// </summary>
-        internal static string HeadingText {
+        public static string HeadingText {
             get {
                 return ResourceManager.GetString("HeadingText", resourceCulture);
             }
@@ -61,7 +61,7 @@ namespace Diagnostics.Resources {
         /// <summary>
         ///   Looks up a localized string similar to SQX Cards.
         /// </summary>
-        internal static string SQXHeading {
+        public static string SQXHeading {
             get {
                 return ResourceManager.GetString("SQXHeading", resourceCulture);
             }
