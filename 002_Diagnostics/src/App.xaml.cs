@@ -40,7 +40,17 @@ namespace Diagnostics
             Trace.Listeners.Add(new TextWriterTraceListener(LogFile));
             Trace.AutoFlush = true;
             Trace.WriteLine($"{DateTime.Now:O} Diagnostics started with \"{String.Join(" ", e.Args)}\"");
-            DispatcherUnhandledException += (sender, args) => Trace.WriteLine(args.Exception);
+            DispatcherUnhandledException += (sender, args) =>
+            {
+                Trace.WriteLine(args.Exception);
+                // A mode without the main window (print, dump, a failed start) has no error page: show the failure and exit.
+                if (MainWindow == null)
+                {
+                    args.Handled = true;
+                    MessageBox.Show(args.Exception.Message, "Diagnostics", MessageBoxButton.OK, MessageBoxImage.Error);
+                    Shutdown(1);
+                }
+            };
 
             // True means the chosen mode has done its job; otherwise its window keeps the application running.
             if (StartupCommandLine.Run(e.Args))
