@@ -6,6 +6,7 @@ using Diagnostics.Inspectors.Pci;
 using Diagnostics.Model;
 using Diagnostics.Providers;
 using Diagnostics.Services.Implementations;
+using Diagnostics.Shared.Model;
 using Diagnostics.Startup;
 using DisplayInfo;
 using Xunit;
@@ -77,6 +78,20 @@ namespace Diagnostics.Tests
             Assert.Equal(new[] { 4, 5, 5 }, gpu.CardDevices.Select(device => device.Entry.Address.Bus));
             Assert.Equal(1281, deviceTree.FindCard<SqxCardDiagnostics>(0, 2).DeviceCode);
             Assert.Equal(2, deviceTree.Cards.Count);
+        }
+
+        [Fact]
+        public void DeviceTreeWithADgc190BackplaneGivesTheDgc190Limits()
+        {
+            var service = EmbeddedXmlHardwareInformationService.Create();
+            // The catalogue's DGC190 backplane: switch chip 34376 with 12 downstream ports.
+            var tree = new List<PciTreeNode> { Node(0, 34376, 0, Enumerable.Range(0, 12).Select(port => Node(1, 0x8000 + port)).ToArray()) };
+
+            using (var provider = new DeviceTreeProvider(service, tree))
+                Assert.Equal("DGC190", service.DetermineBackpanelName(Assert.Single(provider.ProvideDiagnostics().Chassis).Information));
+
+            Assert.Equal("DGC190", service.DetermineMotherboardType(new MotherboardInformation()));
+            Assert.Equal("DGC190", service.DeterminePsuType(null));
         }
 
         [Fact]

@@ -13,7 +13,8 @@ namespace Diagnostics.Providers
     /// Maps a PCI tree to chassis, slots and cards. A chassis is a PCI switch that the hardware
     /// catalogue knows as a backplane by its device id and its number of downstream ports; each
     /// downstream port is a slot, in tree order, and the functions behind it are the slot's card,
-    /// identified by their device ids. A card the catalogue does not know is left out.
+    /// identified by their device ids. A card the catalogue does not know is left out. The
+    /// catalogue is then told whether a DGC190 backplane was found.
     /// </summary>
     public sealed class DeviceTreeProvider : BaseDisposable
     {
@@ -35,6 +36,7 @@ namespace Diagnostics.Providers
 
             var deviceTree = new SystemDeviceTreeDiagnostics();
             FindChassis(deviceTree, _pciTree);
+            _hardwareInformationService.HardwareScanComplete(deviceTree.Chassis.Any(chassis => chassis.Information.Name == "DGC190 backplane"));
             return deviceTree;
         }
 
