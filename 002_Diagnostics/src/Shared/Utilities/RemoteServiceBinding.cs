@@ -7,7 +7,8 @@ namespace Diagnostics.Shared.Utilities
     /// <summary>
     /// How a diagnostics server and its clients talk: TCP without security, at
     /// <c>net.tcp://{host}:{port}/{name}</c>, with quotas for whole diagnostics (desktop images,
-    /// memory dumps).
+    /// memory dumps) and timeouts for a full diagnostic snapshot (the DirectX report's five
+    /// minutes, then zipping the dumps and sending them).
     /// </summary>
     internal static class RemoteServiceBinding
     {
@@ -17,7 +18,9 @@ namespace Diagnostics.Shared.Utilities
             {
                 MaxReceivedMessageSize = int.MaxValue,
                 MaxBufferSize = int.MaxValue,
-                ReaderQuotas = XmlDictionaryReaderQuotas.Max
+                ReaderQuotas = XmlDictionaryReaderQuotas.Max,
+                SendTimeout = TimeSpan.FromMinutes(15),
+                ReceiveTimeout = TimeSpan.FromMinutes(15)
             };
         }
 
