@@ -21,6 +21,7 @@ namespace Diagnostics.Services
         void Initialise();
 
         [OperationContract]
+        [ServiceKnownType(typeof(GregorianCalendar))]
         CultureInfo GetCulture();
 
         [OperationContract]
