@@ -1,6 +1,7 @@
 // Stand-in display (stubs/DisplayStandIn): the command line.
 //     DisplayStandIn <tcp port> [display id ...] [--wol <udp port>] [--mac <address>]
-// Ids default to 1. Then, one a line on standard input: "drop" closes the link and refuses new
+// Ids default to 1. An empty address (--mac "") is the one the library finds for 127.0.0.1: the
+// loopback has none. Then, one a line on standard input: "drop" closes the link and refuses new
 // ones, "start" listens again, "set <id> <field> <value>" changes a display's state (e.g.
 // "set 1 TemperatureError true"), "quit" ends.
 using System;
@@ -28,7 +29,7 @@ namespace DisplayStandIn
                 if (args[i] == "--wol")
                     wakeOnLanPort = int.Parse(args[++i]);
                 else if (args[i] == "--mac")
-                    macAddress = PhysicalAddress.Parse(args[++i].ToUpperInvariant().Replace(':', '-'));
+                    macAddress = args[++i].Length == 0 ? PhysicalAddress.None : PhysicalAddress.Parse(args[i].ToUpperInvariant().Replace(':', '-'));
                 else
                     ids.Add(int.Parse(args[i]));
             }
