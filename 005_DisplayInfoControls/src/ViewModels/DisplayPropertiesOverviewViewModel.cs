@@ -106,6 +106,15 @@ namespace DisplayInfo.Controls.ViewModels
 
         public ObservableCollection<DisplayPropertyViewModel> DisplayProperties { get; }
 
+        /// <summary>
+        /// The rows that may be read, written and polled now: while the list has a power-state row
+        /// that has not reported the display as on, only that row; the others keep their last values.
+        /// </summary>
+        private IEnumerable<DisplayPropertyViewModel> ReachableProperties =>
+            _isDisplayOn || !DisplayProperties.OfType<DisplayPowerStateViewModel>().Any()
+                ? DisplayProperties
+                : DisplayProperties.OfType<DisplayPowerStateViewModel>();
+
         public bool HasSaveFunction
         {
             get { return _hasSaveFunction; }
@@ -145,7 +154,7 @@ namespace DisplayInfo.Controls.ViewModels
                 await _dispatcher.BeginInvoke(new Action(() => _updatingAction(true)));
                 // All properties are read in parallel. Exceptions from any of them arrive together
                 // in one AggregateException, and the handler receives that once.
-                await Task.Run(() => PerformCriticalAction(() =>Parallel.ForEach(DisplayProperties, property => property.ReadFromDisplay())));
+                await Task.Run(() => PerformCriticalAction(() =>Parallel.ForEach(ReachableProperties, property => property.ReadFromDisplay())));
             }
             finally
             {
@@ -158,7 +167,7 @@ namespace DisplayInfo.Controls.ViewModels
             try
             {
                 await _dispatcher.BeginInvoke(new Action(() => _updatingAction(true)));
-                await Task.Run(() => PerformCriticalAction(() => Parallel.ForEach(DisplayProperties, property => property.WriteToDisplay())));
+                await Task.Run(() => PerformCriticalAction(() => Parallel.ForEach(ReachableProperties, property => property.WriteToDisplay())));
             }
             finally
             {
@@ -305,12 +314,18 @@ namespace DisplayInfo.Controls.ViewModels
         }
 
         /// <summary>
-        /// With auto-apply, any single change writes every property and saves. Without it, the
-        /// change only enables the Apply command.
+        /// A chosen power state is written at once and alone, so the display is switched whether
+        /// or not it is on, and no other row is written while it switches. With auto-apply, any
+        /// other single change writes every property and saves. Without it, the change only
+        /// enables the Apply command.
         /// </summary>
         private async void DisplayPropertyChanged(DisplayPropertyViewModel changedProperty)
         {
-            if (AutoApplyChanges)
+            if (changedProperty is DisplayPowerStateViewModel)
+            {
+                await Task.Run(() => PerformCriticalAction(changedProperty.WriteToDisplay));
+            }
+            else if (AutoApplyChanges)
             {
                 await Apply();
             }
@@ -329,10 +344,11 @@ namespace DisplayInfo.Controls.ViewModels
 
         private async void PowerStateChanged(PowerState newPowerState)
         {
-            // The properties are re-read before the new power state takes effect. The commands
-            // keep their previous enabled state until the read finishes.
-            await ReadDisplayProperties();
+            // The new power state takes effect before the read, so the other rows are read again
+            // only once the display is on. The commands keep their previous enabled state until
+            // the read finishes.
             _isDisplayOn = (newPowerState == PowerState.On);
+            await ReadDisplayProperties();
             _needsApply = false;
             _dispatcher.Invoke(RaiseCommandsCanExecuteChangedEvents);
         }
@@ -358,7 +374,7 @@ namespace DisplayInfo.Controls.ViewModels
 
         private void OnUpdateTick()
         {
-            PerformCriticalAction(() => Parallel.ForEach(DisplayProperties, property => property.Update()));
+            PerformCriticalAction(() => Parallel.ForEach(ReachableProperties, property => property.Update()));
         }
 
         private DisplayPropertyViewModel BuildEnabledPropertyViewModel(object instance, Type enabledPropertyInterface, Type viewModelType,
