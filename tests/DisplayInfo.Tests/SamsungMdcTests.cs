@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using DisplayInfo.Protocols;
 using DisplayInfo.Utilities;
+using DisplayInfo.Wcf;
 using DisplayStandIn;
 using Xunit;
 
@@ -82,6 +83,17 @@ namespace DisplayInfo.Tests
 
                 _standIn[1].IsPowerOn = false;
                 Assert.Throws<ProtocolResponseException>(() => ((IDisplayHasModel)display).Model);
+            }
+        }
+
+        [Fact]
+        public void DisplayThatIsOffIsSavedForASnapshot()
+        {
+            using (var display = Connect())
+            {
+                _standIn[1].IsPowerOn = false;
+                var saved = SavedDisplay.FromDisplay(display).ToDisplay();
+                Assert.Equal(PowerState.Off, ((IDisplayHasPowerState)saved).PowerState);
             }
         }
 

@@ -38,8 +38,17 @@ namespace DisplayInfo.Wcf
             var savedDisplay = new SavedDisplay
             {
                 InterfaceTypes = new List<string>(),
-                Values = new Dictionary<string, object> { { nameof(IDisplay.DisplayType), display.DisplayType } }
+                Values = new Dictionary<string, object>()
             };
+
+            try
+            {
+                savedDisplay.Values[nameof(IDisplay.DisplayType)] = display.DisplayType;
+            }
+            catch
+            {
+                // A display that is off or disposed cannot give its type now; it reads as the default.
+            }
 
             foreach (var displayInterface in display.GetType().GetInterfaces().Where(type => type.Name.StartsWith("IDisplayHas", StringComparison.Ordinal)))
             {
