@@ -11,6 +11,7 @@ using Diagnostics.Inspectors.CaptureCards;
 using Diagnostics.Inspectors.DecodeCards;
 using Diagnostics.Inspectors.GraphicsCards;
 using Diagnostics.Model;
+using Diagnostics.Model.Classic.Importer;
 using Diagnostics.Model.Exporter;
 using Diagnostics.Model.Importer;
 using Diagnostics.Model.Snapshots;
@@ -146,6 +147,25 @@ namespace Diagnostics.Tests
             Assert.Equal("Chassis 1, slot 2", change.Location);
             Assert.Equal("Capture card", change.StoredHardware);
             Assert.Equal("Other capture card", change.CurrentHardware);
+        }
+
+        [Fact]
+        public void ClassicFileComparedWithTheSameHardwareReportsNoDifference()
+        {
+            var current = ImportClassicFile();
+            current.DeviceTree.Chassis.ForEach(chassis => chassis.Information = new BackplaneInformationModel { Name = "EX6 backplane" });
+
+            Assert.False(new SnapshotComparer().CompareSnapshots(current, ImportClassicFile()).HasDifferences);
+        }
+
+        /// <summary>
+        /// The classic file as LocalSnapshotsService opens it.
+        /// </summary>
+        private SystemDiagnostics ImportClassicFile()
+        {
+            var path = Path.Combine(_folder, "old.snp");
+            File.WriteAllText(path, ClassicFile);
+            return new ClassicSnapshotImporter().ImportFile(path).ToNewFormat(EmbeddedXmlHardwareInformationService.Create()).Snapshot;
         }
 
         private string ExportSnapshot(SystemDiagnosticsSnapshot snapshot, string name)

@@ -51,7 +51,7 @@ namespace Diagnostics.Model.Snapshots
 
             foreach (var chassis in deviceTree.Chassis.ToList())
             {
-                hardware[string.Format("Chassis {0}", chassis.Index + 1)] = chassis.Information?.Name ?? chassis.Name;
+                hardware[string.Format("Chassis {0}", chassis.Index + 1)] = chassis.Name;
             }
             foreach (var card in deviceTree.Cards.ToList())
             {
