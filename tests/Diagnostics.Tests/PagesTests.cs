@@ -110,7 +110,7 @@ namespace Diagnostics.Tests
         /// <summary>
         /// Sets up and runs the rules as SystemDiagnosticsViewModel does for its pages.
         /// </summary>
-        private static T Validated<T>(T page) where T : ValidatableViewModel
+        internal static T Validated<T>(T page) where T : ValidatableViewModel
         {
             page.SetRuleDatabase(ValidationRuleBase.CreateDefaults());
             page.SetupValidationRules(EmbeddedXmlHardwareInformationService.Create());
@@ -118,7 +118,7 @@ namespace Diagnostics.Tests
             return page;
         }
 
-        private static ValidationRule[] Alarms(ValidatableViewModel page, AlarmSource source)
+        internal static ValidationRule[] Alarms(ValidatableViewModel page, AlarmSource source)
         {
             IReadOnlyList<Alarm> alarms;
             return new AlarmService().Process(page.ValidationResult).TryGetValue(source, out alarms)

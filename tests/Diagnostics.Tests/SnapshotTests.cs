@@ -15,8 +15,10 @@ using Diagnostics.Model.Classic.Importer;
 using Diagnostics.Model.Exporter;
 using Diagnostics.Model.Importer;
 using Diagnostics.Model.Snapshots;
+using Diagnostics.Sdk.Validation;
 using Diagnostics.Services.Implementations;
 using Diagnostics.Shared.Model.HardwareInformation;
+using Diagnostics.ViewModels.Pages;
 using DisplayInfo;
 using DisplayInfo.Wcf;
 using Xunit;
@@ -156,6 +158,14 @@ namespace Diagnostics.Tests
             current.DeviceTree.Chassis.ForEach(chassis => chassis.Information = new BackplaneInformationModel { Name = "EX6 backplane" });
 
             Assert.False(new SnapshotComparer().CompareSnapshots(current, ImportClassicFile()).HasDifferences);
+        }
+
+        [Fact]
+        public void ClassicFileRaisesNoDriverErrorItNeverRecorded()
+        {
+            var page = PagesTests.Validated(new SqxCardPageViewModel(ImportClassicFile().DeviceTree));
+
+            Assert.DoesNotContain(ValidationRule.SqxInvalidDriverStatus, PagesTests.Alarms(page, page.AllSqxCards.Single().AlarmSource));
         }
 
         /// <summary>

@@ -82,6 +82,8 @@ namespace Diagnostics.Model.Classic
 
                 card.Chassis = chassis;
                 card.SlotIndex = classicCard.SlotIndex;
+                // The file recorded no driver status; 0 (running) raises no driver error it never had.
+                card.DriverStatusCode = 0;
                 diagnostics.DeviceTree.Cards.Add(card);
             }
             diagnostics.DeviceTree.Chassis.Sort((a, b) => a.Index.CompareTo(b.Index));
