@@ -134,7 +134,7 @@ namespace Diagnostics.ViewModels.Pages
                 return
                     AllCards.Count(card =>
                         (card as GraphicsCardInformationPageViewModel == null) ||
-                        (((GraphicsCardInformationPageViewModel) card).Information.Name != Information.Name));
+                        (((GraphicsCardInformationPageViewModel) card).Information.Name != Information?.Name));
             }
         }
 
