@@ -11,11 +11,14 @@ using Diagnostics.Inspectors.CaptureCards;
 using Diagnostics.Inspectors.DecodeCards;
 using Diagnostics.Inspectors.GraphicsCards;
 using Diagnostics.Model;
+using Diagnostics.Model.Classic.Importer;
 using Diagnostics.Model.Exporter;
 using Diagnostics.Model.Importer;
 using Diagnostics.Model.Snapshots;
+using Diagnostics.Sdk.Validation;
 using Diagnostics.Services.Implementations;
 using Diagnostics.Shared.Model.HardwareInformation;
+using Diagnostics.ViewModels.Pages;
 using DisplayInfo;
 using DisplayInfo.Wcf;
 using Xunit;
@@ -146,6 +149,33 @@ namespace Diagnostics.Tests
             Assert.Equal("Chassis 1, slot 2", change.Location);
             Assert.Equal("Capture card", change.StoredHardware);
             Assert.Equal("Other capture card", change.CurrentHardware);
+        }
+
+        [Fact]
+        public void ClassicFileComparedWithTheSameHardwareReportsNoDifference()
+        {
+            var current = ImportClassicFile();
+            current.DeviceTree.Chassis.ForEach(chassis => chassis.Information = new BackplaneInformationModel { Name = "EX6 backplane" });
+
+            Assert.False(new SnapshotComparer().CompareSnapshots(current, ImportClassicFile()).HasDifferences);
+        }
+
+        [Fact]
+        public void ClassicFileRaisesNoDriverErrorItNeverRecorded()
+        {
+            var page = PagesTests.Validated(new SqxCardPageViewModel(ImportClassicFile().DeviceTree));
+
+            Assert.DoesNotContain(ValidationRule.SqxInvalidDriverStatus, PagesTests.Alarms(page, page.AllSqxCards.Single().AlarmSource));
+        }
+
+        /// <summary>
+        /// The classic file as LocalSnapshotsService opens it.
+        /// </summary>
+        private SystemDiagnostics ImportClassicFile()
+        {
+            var path = Path.Combine(_folder, "old.snp");
+            File.WriteAllText(path, ClassicFile);
+            return new ClassicSnapshotImporter().ImportFile(path).ToNewFormat(EmbeddedXmlHardwareInformationService.Create()).Snapshot;
         }
 
         private string ExportSnapshot(SystemDiagnosticsSnapshot snapshot, string name)
