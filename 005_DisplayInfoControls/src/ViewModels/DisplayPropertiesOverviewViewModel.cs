@@ -141,7 +141,7 @@ namespace DisplayInfo.Controls.ViewModels
                 _needsApply = false;
                 _dispatcher.Invoke(RaiseCommandsCanExecuteChangedEvents);
                 await WriteDisplayProperties();
-                (Display as IDisplayHasSaveFunction)?.Save();
+                PerformCriticalAction(() => (Display as IDisplayHasSaveFunction)?.Save());
             });
         }
 
