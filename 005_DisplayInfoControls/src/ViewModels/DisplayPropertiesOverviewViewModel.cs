@@ -25,6 +25,7 @@ namespace DisplayInfo.Controls.ViewModels
         private readonly Dispatcher _dispatcher;
         private readonly Action<Exception> _exceptionHandlerFunc;
         private readonly Action<bool> _updatingAction;
+        private readonly object _displayPropertiesLock = new object();
         private Thread _pollThread;
         private bool _pollTicking;
         private bool _needsApply;
@@ -109,11 +110,18 @@ namespace DisplayInfo.Controls.ViewModels
         /// <summary>
         /// The rows that may be read, written and polled now: while the list has a power-state row
         /// that has not reported the display as on, only that row; the others keep their last values.
+        /// A copy is taken under the lock that EnableProperties holds while it rebuilds the list.
         /// </summary>
-        private IEnumerable<DisplayPropertyViewModel> ReachableProperties =>
-            _isDisplayOn || !DisplayProperties.OfType<DisplayPowerStateViewModel>().Any()
-                ? DisplayProperties
-                : DisplayProperties.OfType<DisplayPowerStateViewModel>();
+        private IEnumerable<DisplayPropertyViewModel> ReachableProperties
+        {
+            get
+            {
+                lock (_displayPropertiesLock)
+                    return _isDisplayOn || !DisplayProperties.OfType<DisplayPowerStateViewModel>().Any()
+                        ? DisplayProperties.ToList()
+                        : DisplayProperties.OfType<DisplayPowerStateViewModel>().ToList<DisplayPropertyViewModel>();
+            }
+        }
 
         public bool HasSaveFunction
         {
@@ -177,6 +185,8 @@ namespace DisplayInfo.Controls.ViewModels
 
         public void EnableProperties(IEnumerable<EnablePropertyInterface> enabledProperties)
         {
+            // The threads that read, write, poll or forward copy the list under the same lock.
+            lock (_displayPropertiesLock)
             PerformCriticalAction(() =>
             {
                 // The list is cleared first, so a null argument leaves no settings shown.
@@ -288,12 +298,12 @@ namespace DisplayInfo.Controls.ViewModels
         private void OnDisplayPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // The forwarding runs off the thread that raised the event, so that thread is not
-            // blocked by the view models.
-            Task.Run(() =>
+            // blocked by the view models; its failures go to the exception handler.
+            Task.Run(() => PerformCriticalAction(() =>
                      {
-                         foreach (DisplayPropertyViewModel p in DisplayProperties)
+                         foreach (DisplayPropertyViewModel p in ReachableProperties)
                              p.DisplayPropertyChanged(e.PropertyName);
-                     });
+                     }));
         }
 
         private void OnDisplayConnectionLost(object sender, EventArgs eventArgs)
