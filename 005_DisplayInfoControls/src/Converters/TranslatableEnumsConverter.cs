@@ -94,16 +94,16 @@ namespace DisplayInfo.Controls.Converters
         }
 
         /// <summary>
-        /// A single value with no mapping arrives here as null. With "DisplayOnly" or "ValueOnly"
-        /// this method dereferences it, and otherwise it returns null.
+        /// A single value with no mapping arrives here as null, and null is returned for it
+        /// whatever the parameter.
         /// </summary>
         private object ExtractDesiredValues(TranslatedEnumValue source, string parameters)
         {
             if (parameters == "DisplayOnly")
-                return source.Display;
+                return source?.Display;
 
             if (parameters == "ValueOnly")
-                return source.Value;
+                return source?.Value;
 
             return source;
         }
