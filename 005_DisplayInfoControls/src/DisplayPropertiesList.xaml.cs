@@ -79,8 +79,9 @@ namespace DisplayInfo.Controls
     /// </summary>
     public DisplayPropertiesList()
     {
-      // Unloading disposes the current data model. Loading again does not create a new one; only a
-      // new Display value does.
+      // Unloading disposes the current data model and drops it; loading again gives the Display a
+      // fresh one, unless the control shows the connection failure text.
+      Loaded += OnLoaded;
       Unloaded += OnUnloaded;
       InitializeComponent();
     }
@@ -349,13 +350,26 @@ namespace DisplayInfo.Controls
     }
 
     /// <summary>
+    /// Builds the display overview again when loaded after an unload.
+    /// </summary>
+    /// <param name="sender">The source of the event.</param>
+    /// <param name="e">Event args.</param>
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+      if (DataModel == null && ConnectionFailureText.Visibility != Visibility.Visible)
+      {
+        DisplayPropertyChanged(this, new DependencyPropertyChangedEventArgs());
+      }
+    }
+
+    /// <summary>
     /// Cleans up the display overview when unloaded.
     /// </summary>
     /// <param name="sender">The source of the event.</param>
     /// <param name="e">Event args.</param>
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
-      DataModel?.Dispose();
+      SetDataModel(null);
     }
 
     /// <summary>
