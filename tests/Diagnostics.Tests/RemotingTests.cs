@@ -98,6 +98,11 @@ namespace Diagnostics.Tests
                 client.DisposeDisplay(client.ConnectToDisplay(0));
                 Assert.Equal("Dummy Display", ((IDisplayHasModel)remote).Model);
                 remote.Dispose();
+
+                // The released display is connected again, not handed back disposed.
+                var again = client.GetDisplayByScreen(0);
+                Assert.False(again.IsDisposed);
+                Assert.Equal("Dummy Corp", ((IDisplayHasManufacturer)again).Manufacturer);
             }
         }
 

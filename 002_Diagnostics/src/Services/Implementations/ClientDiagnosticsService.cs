@@ -148,16 +148,14 @@ namespace Diagnostics.Services.Implementations
             ThrowIfNotInitialised();
 
             IDisplay display;
-            // A cached display is returned even if it has since been disposed; only the async
-            // method checks for that.
-            if (_remoteDisplays.TryGetValue(screenIndex, out display) == false)
+            // A cached display is reused only while it is not disposed, as in the async method.
+            if (_remoteDisplays.TryGetValue(screenIndex, out display) == false || display.IsDisposed)
             {
                 // otherwise attempt to connect to a display on the specified index, given that the callback
                 // on that display has already been registered, we should get updates from it 
-                display = _serviceClient.DoRemoteOperation(service => new RemoteDisplay(service.ConnectToDisplay(screenIndex), service, this)).ToDisplay();
-                // If another thread added the same index first, its display is kept in the cache
-                // but this call returns its own.
-                _remoteDisplays.TryAdd(screenIndex, display);
+                display = _serviceClient.DoRemoteOperation(service => new RemoteDisplay(service.ConnectToDisplay(screenIndex), this, this)).ToDisplay();
+                // The new display replaces any cached one for this index.
+                _remoteDisplays[screenIndex] = display;
             }
 
             return display;
