@@ -210,7 +210,7 @@ namespace Diagnostics.Tests
         }
 
         /// <summary>
-        /// The services take ports up to 32767, below the ephemeral range.
+        /// A port below the ephemeral range.
         /// </summary>
         private static int FreePort()
         {

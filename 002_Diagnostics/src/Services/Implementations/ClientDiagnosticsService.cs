@@ -35,9 +35,8 @@ namespace Diagnostics.Services.Implementations
             if (String.IsNullOrEmpty(host))
                 throw new ArgumentNullException(nameof(host));
 
-            // Ports from 0 to 32767 are accepted; higher values in the valid TCP range are
-            // rejected.
-            if (port < 0 || port > 32767)
+            // Ports from 0 to 65535, the valid TCP range, are accepted.
+            if (port < 0 || port > 65535)
                 throw new ArgumentOutOfRangeException(nameof(port));
 
             _host = host;

@@ -37,7 +37,7 @@ namespace Diagnostics.Services.Implementations
         {
             if (string.IsNullOrEmpty(host))
                 throw new ArgumentNullException("host");
-            if (port < 0 || port > 32767)
+            if (port < 0 || port > 65535)
                 throw new ArgumentOutOfRangeException("port");
             if (diagnosticServiceImplementation == null)
                 throw new ArgumentNullException("diagnosticServiceImplementation");
@@ -467,24 +467,28 @@ namespace Diagnostics.Services.Implementations
 
             private int CreateOrFindDisplayIndex(IDisplay display)
             {
-                foreach (var item in _displays)
+                // Concurrent calls for one display find or add it one at a time.
+                lock (_displays)
                 {
-                    if (item.Value.Object.Display == display)
+                    foreach (var item in _displays)
                     {
-                        item.Value.AddReference();
-                        return item.Key;
+                        if (item.Value.Object.Display == display)
+                        {
+                            item.Value.AddReference();
+                            return item.Key;
+                        }
                     }
+
+                    var proxy = new DisplayProxy(display);
+                    display.ConnectionLost += OnDisplayConnectionLost;
+                    display.PropertyChanged += OnDisplayPropertyChanged;
+                    var wrapper = new ReferenceCounted<DisplayProxy>(proxy);
+
+                    int id = Interlocked.Increment(ref _nextDisplayId);
+                    _displays.TryAdd(id, wrapper);
+
+                    return id;
                 }
-
-                var proxy = new DisplayProxy(display);
-                display.ConnectionLost += OnDisplayConnectionLost;
-                display.PropertyChanged += OnDisplayPropertyChanged;
-                var wrapper = new ReferenceCounted<DisplayProxy>(proxy);
-
-                int id = Interlocked.Increment(ref _nextDisplayId);
-                _displays.TryAdd(id, wrapper);
-
-                return id;
             }
 
             private void OnDisplayConnectionLost(object sender, EventArgs e)
