@@ -47,11 +47,11 @@ namespace Diagnostics.Startup
                 SystemDiagnostics systemDiagnostics;
                 // Classic snapshots are converted to the new format first so that both kinds
                 // expose the same raw files.
-                if (Path.GetExtension(filePath) == ".snp")
+                if (String.Equals(Path.GetExtension(filePath), ".snp", StringComparison.OrdinalIgnoreCase))
                 {
                     systemDiagnostics = new ClassicSnapshotImporter().ImportFile(filePath).ToNewFormat(EmbeddedXmlHardwareInformationService.Create()).Snapshot;
                 }
-                else if (Path.GetExtension(filePath) == ".snpx")
+                else if (String.Equals(Path.GetExtension(filePath), ".snpx", StringComparison.OrdinalIgnoreCase))
                 {
                     systemDiagnostics = new SnapshotImporter().ImportFile(filePath).Snapshot;
                 }

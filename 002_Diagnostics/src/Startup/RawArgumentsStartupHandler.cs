@@ -36,9 +36,8 @@ namespace Diagnostics.Startup
             // workaround for launching snp and snpx files by double clicking them
             if (!String.IsNullOrEmpty(path) && File.Exists(path))
             {
-                // The extension match is ordinal and case-sensitive, so ".SNP" or ".Snpx" falls
-                // through to normal startup.
-                if (Path.GetExtension(path) == ".snp")
+                // The extension match ignores case, so ".SNP" or ".Snpx" opens the file too.
+                if (String.Equals(Path.GetExtension(path), ".snp", StringComparison.OrdinalIgnoreCase))
                 {
                     var remote = EmbeddedXmlHardwareInformationService.Create();
                     var login = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
@@ -50,7 +49,7 @@ namespace Diagnostics.Startup
                     // window now owns the application's lifetime.
                     return false;
                 }
-                else if (Path.GetExtension(path) == ".snpx")
+                else if (String.Equals(Path.GetExtension(path), ".snpx", StringComparison.OrdinalIgnoreCase))
                 {
                     var remote = EmbeddedXmlHardwareInformationService.Create();
                     var login = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");

@@ -78,15 +78,15 @@ namespace Diagnostics.Services.Implementations
         {
             if (descriptor == null) throw new ArgumentNullException("descriptor");
 
-            // The extension check is case-sensitive, so ".SNPX" is rejected as unknown.
-            if (descriptor.FileName.EndsWith(".snp"))
+            // The extension check ignores case, so ".SNPX" is opened too.
+            if (descriptor.FileName.EndsWith(".snp", StringComparison.OrdinalIgnoreCase))
             {
                 var importer = new ClassicSnapshotImporter();
                 // Older-format files need the hardware information service to map their contents
                 // into the new model.
                 return importer.ImportFile(descriptor.FileName).ToNewFormat(_hardwareInformationService);
             }
-            else if (descriptor.FileName.EndsWith(".snpx"))
+            else if (descriptor.FileName.EndsWith(".snpx", StringComparison.OrdinalIgnoreCase))
             {
                 var importer = new SnapshotImporter();
                 return importer.ImportFile(descriptor.FileName);
