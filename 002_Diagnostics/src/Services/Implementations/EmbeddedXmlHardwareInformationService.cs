@@ -62,7 +62,7 @@ namespace Diagnostics.Services.Implementations
 
         /// <summary>
         /// The hardware descriptions always come from the embedded resource, written to a fresh
-        /// temp file because the constructor loads by path.
+        /// temp file because the constructor loads by path; the temp files are deleted once loaded.
         /// </summary>
         public static EmbeddedXmlHardwareInformationService Create()
         {
@@ -78,7 +78,13 @@ namespace Diagnostics.Services.Implementations
                 File.WriteAllText(rangesFileName, Files.HardwareParams);
             }
 
-            return new EmbeddedXmlHardwareInformationService(infoFileName, rangesFileName);
+            var service = new EmbeddedXmlHardwareInformationService(infoFileName, rangesFileName);
+            File.Delete(infoFileName);
+            if (rangesFileName != FilePaths.HardwareParamsFile)
+            {
+                File.Delete(rangesFileName);
+            }
+            return service;
         }
 
         public void HardwareScanComplete(bool foundDgc190)
