@@ -485,7 +485,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
 
             /// <summary>
             /// Every command stamps the time it was sent, so the keep-alive loop only sends when
-            /// the link has been idle.
+            /// the link has been idle, and is exchanged under the lock that the loops hold.
             /// </summary>
             private byte[] SendMessage(byte[] message)
             {
@@ -493,8 +493,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
                 lock (_syncRoot)
                 {
                     _lastCommandSent = DateTime.Now;
+                    return LM55P2Message.ReadRemainder(MessagingProtocol.SendMessage(message, MessageRetryCount, true), MessagingProtocol.Connection);
                 }
-                return LM55P2Message.ReadRemainder(MessagingProtocol.SendMessage(message, MessageRetryCount, true), MessagingProtocol.Connection);
             }
 
             private void StartThreads()

@@ -767,14 +767,13 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             {
                 ThrowIfDisposed();
 
-                // Only the timestamp is guarded here; the send itself happens outside this lock.
-                // The keep-alive and sensor loops hold the same lock around their whole exchange.
+                // The exchange runs under the lock that the keep-alive and sensor loops hold around
+                // theirs, so a caller's request never comes between the poll's.
                 lock (_syncRoot)
                 {
                     _lastCommandSent = DateTime.Now;
+                    return LM55P2Message.ReadRemainder(MessagingProtocol.SendMessage(message, MessageRetryCount, true), MessagingProtocol.Connection);
                 }
-
-                return LM55P2Message.ReadRemainder(MessagingProtocol.SendMessage(message, MessageRetryCount, true), MessagingProtocol.Connection);
             }
 
             private void StartThreads()
