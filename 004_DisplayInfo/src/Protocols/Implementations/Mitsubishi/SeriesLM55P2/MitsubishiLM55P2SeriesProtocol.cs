@@ -572,73 +572,76 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
             }
 
             /// <summary>
-            /// This is also called once during connect, outside the lock, before the caller gets
-            /// the display.
+            /// This is also called once during connect, before the caller gets the display, while
+            /// the poll loop may already run; the lock keeps each sensor's select and read together.
             /// </summary>
             public void UpdateSensors()
             {
-                //Deal with the power state 
-                var currPowerState = GetPowerState();
-                // A change notification is raised only when the reported state differs from the
-                // cached one, and also on the first poll, which replaces any transitional state
-                // set by SetPowerState.
-                if (!_lastPowerState.HasValue || _lastPowerState != currPowerState)
+                lock (_syncRoot)
                 {
-                    _lastPowerState = currPowerState;
-                    OnNamedPropertyChanged("PowerState");
-                }
-
-                // Temperatures are read only while the display is on, because parameters have no
-                // value when it is off. Otherwise both sensors are updated with no value.
-                if (PowerState == PowerState.On)
-                {
-                    for (var i = 0; i < 2; i++)
+                    //Deal with the power state 
+                    var currPowerState = GetPowerState();
+                    // A change notification is raised only when the reported state differs from the
+                    // cached one, and also on the first poll, which replaces any transitional state
+                    // set by SetPowerState.
+                    if (!_lastPowerState.HasValue || _lastPowerState != currPowerState)
                     {
-                        // Selecting a sensor (1 or 2) and then reading the value must happen in
-                        // this order, because the value parameter returns whichever sensor was
-                        // last selected.
-                        SetParameter(LM55P2Constants.SelectedTemperatureSensorParameter, i + 1);
-                        var replyMsg = GetParameter(LM55P2Constants.TemperatureValueParameter);
-                        _temperatureSensors[i].UpdateValue(replyMsg.CurrentValue);
+                        _lastPowerState = currPowerState;
+                        OnNamedPropertyChanged("PowerState");
                     }
-                }
-                else
-                {
-                    _temperatureSensors[0].UpdateValue();
-                    _temperatureSensors[1].UpdateValue();
-                }
-                var status = GetSelfCheckStatus();
-                // A fan flagged in self-check is marked stopped with a warning. A flagged
-                // backlight is marked unlit with danger, which ranks it above a fan fault.
-                if (status.HasFlag(LM55P2StatusFlags.Fan1))
-                {
-                    _fans[0].IsSpinning = false;
-                    _fans[0].AlarmState = AlarmState.Warning;
-                }
-                else
-                {
-                    _fans[0].IsSpinning = true;
-                    _fans[0].AlarmState = AlarmState.Safe;
-                }
-                if (status.HasFlag(LM55P2StatusFlags.Fan2))
-                {
-                    _fans[1].IsSpinning = false;
-                    _fans[1].AlarmState = AlarmState.Warning;
-                }
-                else
-                {
-                    _fans[1].IsSpinning = true;
-                    _fans[1].AlarmState = AlarmState.Safe;
-                }
-                if (status.HasFlag(LM55P2StatusFlags.Backlight))
-                {
-                    _backlightSensor.IsIlluminated = false;
-                    _backlightSensor.AlarmState = AlarmState.Danger;
-                }
-                else
-                {
-                    _backlightSensor.IsIlluminated = true;
-                    _backlightSensor.AlarmState = AlarmState.Safe;
+
+                    // Temperatures are read only while the display is on, because parameters have no
+                    // value when it is off. Otherwise both sensors are updated with no value.
+                    if (PowerState == PowerState.On)
+                    {
+                        for (var i = 0; i < 2; i++)
+                        {
+                            // Selecting a sensor (1 or 2) and then reading the value must happen in
+                            // this order, because the value parameter returns whichever sensor was
+                            // last selected.
+                            SetParameter(LM55P2Constants.SelectedTemperatureSensorParameter, i + 1);
+                            var replyMsg = GetParameter(LM55P2Constants.TemperatureValueParameter);
+                            _temperatureSensors[i].UpdateValue(replyMsg.CurrentValue);
+                        }
+                    }
+                    else
+                    {
+                        _temperatureSensors[0].UpdateValue();
+                        _temperatureSensors[1].UpdateValue();
+                    }
+                    var status = GetSelfCheckStatus();
+                    // A fan flagged in self-check is marked stopped with a warning. A flagged
+                    // backlight is marked unlit with danger, which ranks it above a fan fault.
+                    if (status.HasFlag(LM55P2StatusFlags.Fan1))
+                    {
+                        _fans[0].IsSpinning = false;
+                        _fans[0].AlarmState = AlarmState.Warning;
+                    }
+                    else
+                    {
+                        _fans[0].IsSpinning = true;
+                        _fans[0].AlarmState = AlarmState.Safe;
+                    }
+                    if (status.HasFlag(LM55P2StatusFlags.Fan2))
+                    {
+                        _fans[1].IsSpinning = false;
+                        _fans[1].AlarmState = AlarmState.Warning;
+                    }
+                    else
+                    {
+                        _fans[1].IsSpinning = true;
+                        _fans[1].AlarmState = AlarmState.Safe;
+                    }
+                    if (status.HasFlag(LM55P2StatusFlags.Backlight))
+                    {
+                        _backlightSensor.IsIlluminated = false;
+                        _backlightSensor.AlarmState = AlarmState.Danger;
+                    }
+                    else
+                    {
+                        _backlightSensor.IsIlluminated = true;
+                        _backlightSensor.AlarmState = AlarmState.Safe;
+                    }
                 }
             }
 
