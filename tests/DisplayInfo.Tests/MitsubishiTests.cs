@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DisplayInfo.Protocols;
+using DisplayInfo.Protocols.Connections;
+using DisplayInfo.Protocols.Implementations.NEC;
 using DisplayStandIn;
 using Xunit;
 
@@ -100,6 +102,43 @@ namespace DisplayInfo.Tests
                 var error = Assert.Throws<ProtocolException>(() => manager.ConnectToDisplay(protocol, $"Host=127.0.0.1;Port={standIn.Port};Monitor Id={monitorId}"));
                 Assert.Equal("Monitor index is out of range", error.Message);
             }
+        }
+
+        [Fact]
+        public void NecReplyOfAnotherKindIsAskedForAgain()
+        {
+            using (var standIn = new StandInDisplay(0, new[] { 1 }))
+            using (var manager = new ConnectionManager())
+            {
+                standIn.Start();
+                var connection = manager.AquireTcpClient("127.0.0.1", standIn.Port);
+                connection.Connect();
+                using (var display = new NecDisplay(connection, manager))
+                {
+                    // The power reply never begins as the model reply: each of the three tries
+                    // asks again, then the result is empty and the link is clean.
+                    Assert.Equal("", display.Send("01D6", "C317"));
+                    Assert.StartsWith("C317", display.Send("C217", "C317"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The NEC base has no display of its own here: this one sends the commands it is given.
+        /// </summary>
+        private sealed class NecDisplay : BaseNecDisplay
+        {
+            public NecDisplay(IConnection connection, IConnectionManager manager) : base(connection, manager, 1)
+            {
+            }
+
+            public override DisplayType DisplayType => DisplayType.Lcd;
+
+            public override void UpdateSensors()
+            {
+            }
+
+            public string Send(string payload, string prefix) => SendMessageAndGetResponse(MakeCommandMessage(payload), prefix);
         }
 
         /// <summary>

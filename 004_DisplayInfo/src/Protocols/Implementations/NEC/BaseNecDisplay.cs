@@ -76,8 +76,8 @@ namespace DisplayInfo.Protocols.Implementations.NEC
                     const int m_iMaxAttempts = 3;
                     var attempts = m_iMaxAttempts;
                     // A reply that is valid but has the wrong prefix triggers a reconnect and a
-                    // 500 ms pause, for at most three tries. A malformed reply throws at once and
-                    // is not retried here.
+                    // 500 ms pause, then the message is sent again, for at most three tries. A
+                    // malformed reply throws at once and is not retried here.
                     while (attempts > 0)
                     {
                         var data = MessagingProtocol.ReceiveResponse();
@@ -101,6 +101,7 @@ namespace DisplayInfo.Protocols.Implementations.NEC
                             MessagingProtocol.Connection.Disconnect();
                             Thread.Sleep(500);
                             MessagingProtocol.Connection.Connect();
+                            if (attempts > 0) MessagingProtocol.SendMessage(Encoding.ASCII.GetBytes(message));
                         }
                     }
 
