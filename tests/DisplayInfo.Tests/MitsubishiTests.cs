@@ -1,10 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using DisplayInfo.Protocols;
 using DisplayInfo.Protocols.Connections;
+using DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2;
 using DisplayInfo.Protocols.Implementations.NEC;
 using DisplayStandIn;
 using Xunit;
@@ -105,7 +107,7 @@ namespace DisplayInfo.Tests
         }
 
         [Fact]
-        public void NecReplyOfAnotherKindIsAskedForAgain()
+        public void NecReplyOfAnotherKindIsAskedForAgainAndAReplyWithoutPayloadIsRead()
         {
             using (var standIn = new StandInDisplay(0, new[] { 1 }))
             using (var manager = new ConnectionManager())
@@ -121,6 +123,11 @@ namespace DisplayInfo.Tests
                     Assert.StartsWith("C317", display.Send("C217", "C317"));
                 }
             }
+
+            // A command reply may carry no payload: its length is 00 and ETX follows at once.
+            const string reply = "00AB00\x03";
+            var frame = "\x01" + reply + reply.Aggregate('\0', (bcc, c) => (char) (bcc ^ c)) + "\r";
+            Assert.Empty(((LM55P2CommandReplyMessage) LM55P2Message.Decode(Encoding.ASCII.GetBytes(frame))).MessageBody);
         }
 
         /// <summary>

@@ -256,8 +256,8 @@ namespace DisplayInfo.Protocols.Implementations.NEC
             var length = Convert.ToInt32(message.Substring(5, 2), 16);
             // Valid only for a message that has passed ThrowIfInvalidReturnMessage. The data
             // starts after the seven header chars and the STX at index 7, and the length less 2
-            // strips STX and ETX.
-            return message.Substring(8, length - 2);
+            // strips STX and ETX. A length of 0 is a reply without payload.
+            return length > 0 ? message.Substring(8, length - 2) : string.Empty;
         }
 
         protected static char EncodeMonitorId(int monitorId)
