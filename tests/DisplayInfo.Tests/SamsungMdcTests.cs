@@ -3,6 +3,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using DisplayInfo.Protocols;
+using DisplayInfo.Protocols.Connections;
 using DisplayInfo.Utilities;
 using DisplayInfo.Wcf;
 using DisplayStandIn;
@@ -129,6 +130,25 @@ namespace DisplayInfo.Tests
                 power.PowerState = PowerState.On;
                 Assert.True(SpinWait.SpinUntil(() => power.PowerState == PowerState.On, 10000));
                 Assert.Equal("STANDIN-55", ((IDisplayHasModel)display).Model);
+            }
+        }
+
+        [Fact]
+        public async Task FailedLinkToADisplayThatIsOffIsReleased()
+        {
+            var info = $"Host=127.0.0.1;Port={_standIn.Port};Display Id=1";
+            using (var connections = new ConnectionManager())
+            using (var manager = new DisplayConnectionManager(new ConnectionStringFinder(), connections))
+            {
+                manager.ConnectToDisplay("Samsung MDC", info).Dispose();
+                _standIn.Drop();
+
+                // Both connects fail, fall back to the cached MAC address and hand their first link back.
+                var link = connections.AquireTcpClient("127.0.0.1", _standIn.Port);
+                manager.ConnectToDisplay("Samsung MDC", info).Dispose();
+                (await manager.ConnectToDisplayAsync("Samsung MDC", info)).Dispose();
+                connections.Release(link);
+                Assert.Throws<ObjectDisposedException>(() => link.IsConnected);
             }
         }
 
