@@ -76,8 +76,8 @@ namespace DisplayInfo.Protocols.Implementations.NEC
                     const int m_iMaxAttempts = 3;
                     var attempts = m_iMaxAttempts;
                     // A reply that is valid but has the wrong prefix triggers a reconnect and a
-                    // 500 ms pause, for at most three tries. A malformed reply throws at once and
-                    // is not retried here.
+                    // 500 ms pause, then the message is sent again, for at most three tries. A
+                    // malformed reply throws at once and is not retried here.
                     while (attempts > 0)
                     {
                         var data = MessagingProtocol.ReceiveResponse();
@@ -101,6 +101,7 @@ namespace DisplayInfo.Protocols.Implementations.NEC
                             MessagingProtocol.Connection.Disconnect();
                             Thread.Sleep(500);
                             MessagingProtocol.Connection.Connect();
+                            if (attempts > 0) MessagingProtocol.SendMessage(Encoding.ASCII.GetBytes(message));
                         }
                     }
 
@@ -255,8 +256,8 @@ namespace DisplayInfo.Protocols.Implementations.NEC
             var length = Convert.ToInt32(message.Substring(5, 2), 16);
             // Valid only for a message that has passed ThrowIfInvalidReturnMessage. The data
             // starts after the seven header chars and the STX at index 7, and the length less 2
-            // strips STX and ETX.
-            return message.Substring(8, length - 2);
+            // strips STX and ETX. A length of 0 is a reply without payload.
+            return length > 0 ? message.Substring(8, length - 2) : string.Empty;
         }
 
         protected static char EncodeMonitorId(int monitorId)
