@@ -161,10 +161,10 @@ namespace Diagnostics.ViewModels.Pages
                 WallDescriptions.Add($"{virtualView.PhysicalViewCount} Screen(s)");
             }
 
-            // The entries are filtered and ordered as in the constructor. When their count is
-            // unchanged, they are applied by position to the existing chains.
+            // The entries are filtered and ordered as in the constructor. When they are for the
+            // same screens as the existing chains, they are applied by position to those chains.
             var genlockChains = newDiagnostics.VideoWall.GenlockEntries.OrderBy(entry => entry.ScreenIndex).Where(genlockEntry => AllOutputs.Any(output => output.ScreenIndex == genlockEntry.ScreenIndex)).ToList();
-            if (GenlockChains.Count == genlockChains.Count)
+            if (GenlockChains.Select(chain => chain.ScreenIndex).SequenceEqual(genlockChains.Select(entry => (int?)entry.ScreenIndex)))
             {
                 for (var genlockIndex = 0; genlockIndex < genlockChains.Count; genlockIndex++)
                 {
@@ -173,7 +173,7 @@ namespace Diagnostics.ViewModels.Pages
             }
             else
             {
-                // A changed count rebuilds the chains, then re-registers validation because the
+                // Changed screens rebuild the chains, then re-register validation because the
                 // child keys are index-based.
                 GenlockChains.Clear();
                 foreach (var chain in genlockChains)
