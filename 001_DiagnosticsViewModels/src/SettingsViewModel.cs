@@ -421,9 +421,8 @@ namespace Diagnostics.ViewModels
                 {
                     _status = value;
                     OnPropertyChanged(nameof(Status));
-                    // The demo is rebuilt even while the rule is disabled, so changing the status
-                    // of a disabled rule shows a failing result.
-                    ResultDemo = new ValidationResult(Status, Message);
+                    // As in IsEnabled, a disabled rule keeps showing an Okay result.
+                    ResultDemo = _isEnabled ? new ValidationResult(Status, Message) : new ValidationResult(ValidationStatus.Okay);
 
                     _parent.ChangesMade();
                 }

@@ -554,7 +554,10 @@ namespace Diagnostics.ViewModels.Pages
             private set
             {
                 if (ChangeAndNotify(ref _rawPixelFormat, value))
+                {
                     OnNamedPropertyChanged(nameof(PixelFormat));
+                    OnNamedPropertyChanged(nameof(IsPixelFormatValid));
+                }
             }
         }
 
