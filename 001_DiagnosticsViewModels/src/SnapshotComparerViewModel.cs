@@ -163,7 +163,10 @@ namespace Diagnostics.ViewModels
             private set
             {
                 if (ChangeAndNotify(ref _backgroundOperationCount, value))
+                {
                     OnNamedPropertyChanged(nameof(IsPerformingComparison));
+                    UpdateCommands();
+                }
             }
         }
 
