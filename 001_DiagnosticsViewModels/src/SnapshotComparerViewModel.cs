@@ -335,20 +335,23 @@ namespace Diagnostics.ViewModels
         }
 
         /// <summary>
-        /// The selection is checked before the confirmation prompt, but the delete reads
-        /// SelectedSnapshot again on the background thread, after the prompt.
+        /// The selection is stored before the confirmation prompt, so the snapshot that was
+        /// confirmed is the one deleted, whatever is selected afterwards.
         /// </summary>
         private async void DeleteSnapshotExecuted(object param)
         {
+            // store descriptor
+            var descriptor = _selectedDescriptor;
+
             // check state
-            if (_selectedDescriptor == null || !await _dialogService.PromptToDeleteSnapshot())
+            if (descriptor == null || !await _dialogService.PromptToDeleteSnapshot())
                 return;
 
             // delete
             PerformBackgroundOperation(() =>
             {
                 // delete
-                _snapshotsService.DeleteSnapshot(SelectedSnapshot);
+                _snapshotsService.DeleteSnapshot(descriptor);
 
                 // refresh
                 _applicationService.Dispatcher.Invoke(UpdateDescriptorsList);
