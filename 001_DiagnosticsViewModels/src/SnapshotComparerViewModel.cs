@@ -403,9 +403,19 @@ namespace Diagnostics.ViewModels
                 // perform export
                 PerformBackgroundOperation(() =>
                 {
-                    var snapshot = _snapshotsService.GetSnapshot(descriptor);
-                    var exporter = new SnapshotExporter();
-                    exporter.ExportFile(snapshot, saveSnapshotDialog.FileName);
+                    try
+                    {
+                        var snapshot = _snapshotsService.GetSnapshot(descriptor);
+                        var exporter = new SnapshotExporter();
+                        exporter.ExportFile(snapshot, saveSnapshotDialog.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine("Failed to save snapshot");
+                        Trace.WriteLine(ex.ToString());
+
+                        _applicationService.Dispatcher.Invoke(() => _dialogService.PromptFailedToCreateMemoryDump());
+                    }
                 });
             }
         }
@@ -429,7 +439,17 @@ namespace Diagnostics.ViewModels
             PerformBackgroundOperation(() =>
             {
                 // perform snapshot
-                _snapshotsService.StoreCurrentSnapshot();
+                try
+                {
+                    _snapshotsService.StoreCurrentSnapshot();
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("Failed to create snapshot");
+                    Trace.WriteLine(ex.ToString());
+
+                    _applicationService.Dispatcher.Invoke(() => _dialogService.PromptFailedToCreateMemoryDump());
+                }
 
                 // refresh
                 _applicationService.Dispatcher.Invoke(UpdateDescriptorsList);
