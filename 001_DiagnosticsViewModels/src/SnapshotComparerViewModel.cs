@@ -163,7 +163,10 @@ namespace Diagnostics.ViewModels
             private set
             {
                 if (ChangeAndNotify(ref _backgroundOperationCount, value))
+                {
                     OnNamedPropertyChanged(nameof(IsPerformingComparison));
+                    UpdateCommands();
+                }
             }
         }
 
@@ -332,20 +335,23 @@ namespace Diagnostics.ViewModels
         }
 
         /// <summary>
-        /// The selection is checked before the confirmation prompt, but the delete reads
-        /// SelectedSnapshot again on the background thread, after the prompt.
+        /// The selection is stored before the confirmation prompt, so the snapshot that was
+        /// confirmed is the one deleted, whatever is selected afterwards.
         /// </summary>
         private async void DeleteSnapshotExecuted(object param)
         {
+            // store descriptor
+            var descriptor = _selectedDescriptor;
+
             // check state
-            if (_selectedDescriptor == null || !await _dialogService.PromptToDeleteSnapshot())
+            if (descriptor == null || !await _dialogService.PromptToDeleteSnapshot())
                 return;
 
             // delete
             PerformBackgroundOperation(() =>
             {
                 // delete
-                _snapshotsService.DeleteSnapshot(SelectedSnapshot);
+                _snapshotsService.DeleteSnapshot(descriptor);
 
                 // refresh
                 _applicationService.Dispatcher.Invoke(UpdateDescriptorsList);
@@ -397,9 +403,19 @@ namespace Diagnostics.ViewModels
                 // perform export
                 PerformBackgroundOperation(() =>
                 {
-                    var snapshot = _snapshotsService.GetSnapshot(descriptor);
-                    var exporter = new SnapshotExporter();
-                    exporter.ExportFile(snapshot, saveSnapshotDialog.FileName);
+                    try
+                    {
+                        var snapshot = _snapshotsService.GetSnapshot(descriptor);
+                        var exporter = new SnapshotExporter();
+                        exporter.ExportFile(snapshot, saveSnapshotDialog.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine("Failed to save snapshot");
+                        Trace.WriteLine(ex.ToString());
+
+                        _applicationService.Dispatcher.Invoke(() => _dialogService.PromptFailedToCreateMemoryDump());
+                    }
                 });
             }
         }
@@ -423,7 +439,17 @@ namespace Diagnostics.ViewModels
             PerformBackgroundOperation(() =>
             {
                 // perform snapshot
-                _snapshotsService.StoreCurrentSnapshot();
+                try
+                {
+                    _snapshotsService.StoreCurrentSnapshot();
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("Failed to create snapshot");
+                    Trace.WriteLine(ex.ToString());
+
+                    _applicationService.Dispatcher.Invoke(() => _dialogService.PromptFailedToCreateMemoryDump());
+                }
 
                 // refresh
                 _applicationService.Dispatcher.Invoke(UpdateDescriptorsList);
