@@ -788,7 +788,7 @@ namespace Diagnostics.ViewModels.Pages
             // The output is matched by Index within the card found by chassis and slot. When
             // either the card or the output is missing, the update is ignored and the previous
             // values are kept.
-            OutputDiagnostics outputDiagnostics = graphicsCard?.Outputs.FirstOrDefault(input => input.Index == Index);
+            OutputDiagnostics outputDiagnostics = graphicsCard?.Outputs.FirstOrDefault(output => output.Index == Index);
 
             // If the output could not be found, do nothing
             if (outputDiagnostics != null)
