@@ -181,12 +181,12 @@ namespace Diagnostics.Services.Implementations
                 // from this already and it exists, we should return this straight away
                 if (_remoteDisplays.TryGetValue(screenIndex, out display) == false || display.IsDisposed)
                 {
-                    int producerBytePtr;
+                    int displayId;
                     try
                     {
                         // The blocking remote call runs on the thread pool so the caller's thread
                         // is not held; any failure makes the result null, not a DisplayScreenInfo.
-                        producerBytePtr = await Task.Run(() => _serviceClient.DoRemoteOperation(service => service.ConnectToDisplay(screenIndex)));
+                        displayId = await Task.Run(() => _serviceClient.DoRemoteOperation(service => service.ConnectToDisplay(screenIndex)));
                     }
                     catch
                     {
@@ -195,7 +195,7 @@ namespace Diagnostics.Services.Implementations
 
                     // The returned number is the host-side display id; later member calls on it go
                     // back through this service.
-                    var remote = new RemoteDisplay(producerBytePtr, this, this);
+                    var remote = new RemoteDisplay(displayId, this, this);
                     display = remote.ToDisplay();
 
                     if (display == null)
