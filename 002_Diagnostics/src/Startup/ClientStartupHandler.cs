@@ -32,11 +32,11 @@ namespace Diagnostics.Startup
         /// <returns>False, as the shown window keeps the application running</returns>
         public Boolean Startup()
         {
-            var remote = EmbeddedXmlHardwareInformationService.Create();
-            var login = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
+            var hardwareInformationService = EmbeddedXmlHardwareInformationService.Create();
+            var snapshotsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
             // The snapshot store has no live service, so snapshots taken in this mode can only
             // come from the remote host.
-            var window  = new MainWindow(_options.Page ,DiskSettingsService.Create(), new LocalSnapshotsService(login, null, remote), new ClientDiagnosticsService(_options.Host, _options.Port), new DialogService(DialogCoordinator.Instance), remote, new AlarmService());
+            var window  = new MainWindow(_options.Page ,DiskSettingsService.Create(), new LocalSnapshotsService(snapshotsDir, null, hardwareInformationService), new ClientDiagnosticsService(_options.Host, _options.Port), new DialogService(DialogCoordinator.Instance), hardwareInformationService, new AlarmService());
             window.Show();
 
             // The shown window keeps the application running; false tells the caller not to stay

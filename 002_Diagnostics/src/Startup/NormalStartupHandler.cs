@@ -34,8 +34,8 @@ namespace Diagnostics.Startup
             var settingsService = DiskSettingsService.Create();
             var hardwareInformationService = EmbeddedXmlHardwareInformationService.Create();
             var liveDiagnosticsService = new LiveDiagnosticsService(settingsService, hardwareInformationService, () => new WcfDisplay(new EndpointAddress(@"net.pipe://localhost/DDCT/DisplayConnectionManager"), new NetNamedPipeBinding()), Version.Parse("1.8.0.54938"));
-            var login = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
-            var window = new MainWindow(null, settingsService, new LocalSnapshotsService(login, liveDiagnosticsService, hardwareInformationService), liveDiagnosticsService, new DialogService(DialogCoordinator.Instance), hardwareInformationService, new AlarmService());
+            var snapshotsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
+            var window = new MainWindow(null, settingsService, new LocalSnapshotsService(snapshotsDir, liveDiagnosticsService, hardwareInformationService), liveDiagnosticsService, new DialogService(DialogCoordinator.Instance), hardwareInformationService, new AlarmService());
             window.Show();
 
             return false;

@@ -39,11 +39,11 @@ namespace Diagnostics.Startup
                 // The extension match ignores case, so ".SNP" or ".Snpx" opens the file too.
                 if (String.Equals(Path.GetExtension(path), ".snp", StringComparison.OrdinalIgnoreCase))
                 {
-                    var remote = EmbeddedXmlHardwareInformationService.Create();
-                    var login = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
+                    var hardwareInformationService = EmbeddedXmlHardwareInformationService.Create();
+                    var snapshotsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
                     // A classic snapshot gets no live service for local snapshots (null), and
                     // reads the file through the hardware information service.
-                    var window = new MainWindow(null, DiskSettingsService.Create(), new LocalSnapshotsService(login, null, remote), new ClassicSnapshotDiagnosticsService(remote, Version.Parse("1.8.0.54938"), path), new DialogService(DialogCoordinator.Instance), remote, new AlarmService());
+                    var window = new MainWindow(null, DiskSettingsService.Create(), new LocalSnapshotsService(snapshotsDir, null, hardwareInformationService), new ClassicSnapshotDiagnosticsService(hardwareInformationService, Version.Parse("1.8.0.54938"), path), new DialogService(DialogCoordinator.Instance), hardwareInformationService, new AlarmService());
                     window.Show();
                     // Returning false here and in the other window-opening handlers marks that the
                     // window now owns the application's lifetime.
@@ -51,9 +51,9 @@ namespace Diagnostics.Startup
                 }
                 else if (String.Equals(Path.GetExtension(path), ".snpx", StringComparison.OrdinalIgnoreCase))
                 {
-                    var remote = EmbeddedXmlHardwareInformationService.Create();
-                    var login = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
-                    var window = new MainWindow(null, DiskSettingsService.Create(), new LocalSnapshotsService(login, null, remote), new SnapshotDiagnosticsService(Version.Parse("1.8.0.54938"), path), new DialogService(DialogCoordinator.Instance), remote, new AlarmService());
+                    var hardwareInformationService = EmbeddedXmlHardwareInformationService.Create();
+                    var snapshotsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
+                    var window = new MainWindow(null, DiskSettingsService.Create(), new LocalSnapshotsService(snapshotsDir, null, hardwareInformationService), new SnapshotDiagnosticsService(Version.Parse("1.8.0.54938"), path), new DialogService(DialogCoordinator.Instance), hardwareInformationService, new AlarmService());
                     window.Show();
                     return false;
                 }

@@ -38,10 +38,10 @@ namespace Diagnostics.Startup
             // The factory is called on demand, so a named-pipe connection to the display manager
             // is only made when the live service asks for one.
             var liveDiagnosticsService = new LiveDiagnosticsService(settingsService, hardwareInformationService, () => new WcfDisplay(new EndpointAddress(@"net.pipe://localhost/DDCT/DisplayConnectionManager"), new NetNamedPipeBinding()), Version.Parse("1.8.0.54938"));
-            var login = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
+            var snapshotsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DiagnosticSuite\snapshots\");
             // The same live service backs both the local snapshot store and the served endpoint,
             // so remote clients and local snapshots see the same data.
-            var window = new MainWindow(_options.Page, settingsService, new LocalSnapshotsService(login, liveDiagnosticsService, hardwareInformationService), new ServerDiagnosticsService(_options.Host, _options.Port, liveDiagnosticsService), new DialogService(DialogCoordinator.Instance), hardwareInformationService, new AlarmService(new WcfAlarmSink(new Uri(@"net.pipe://localhost/DiagnosticSuite"), new NetNamedPipeBinding())));
+            var window = new MainWindow(_options.Page, settingsService, new LocalSnapshotsService(snapshotsDir, liveDiagnosticsService, hardwareInformationService), new ServerDiagnosticsService(_options.Host, _options.Port, liveDiagnosticsService), new DialogService(DialogCoordinator.Instance), hardwareInformationService, new AlarmService(new WcfAlarmSink(new Uri(@"net.pipe://localhost/DiagnosticSuite"), new NetNamedPipeBinding())));
 
             // show window and then minimise it to setup window handle
             window.Show();
