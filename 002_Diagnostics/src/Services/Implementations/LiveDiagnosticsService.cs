@@ -336,9 +336,9 @@ namespace Diagnostics.Services.Implementations
                     // One window is made per visible rectangle of the output, so an output with no
                     // visible rectangles is registered with no windows and the request does
                     // nothing.
-                    foreach (var clone in outputDiagnostics.AllVisibleRectangles)
+                    foreach (var rectangle in outputDiagnostics.AllVisibleRectangles)
                     {
-                        var window = new IdentificationWindow(outputDiagnostics, clone);
+                        var window = new IdentificationWindow(outputDiagnostics, rectangle);
                         newIdentificationWindows.Add(window);
                         _identificationWindows.Add(window);
                     }
@@ -577,13 +577,13 @@ namespace Diagnostics.Services.Implementations
             {
                 // The number of displays to try is the total output count over all GPUs, 0 when
                 // there are none; screens are tried as indexes 0 to that total minus 1.
-                int cardCount = systemDiagnostics.DeviceTree.FindAllCards<GraphicsCardDiagnostics>().Select(gpu => gpu.Outputs.Count).DefaultIfEmpty(0).Sum();
+                int outputCount = systemDiagnostics.DeviceTree.FindAllCards<GraphicsCardDiagnostics>().Select(gpu => gpu.Outputs.Count).DefaultIfEmpty(0).Sum();
                 var displays = new ConcurrentBag<Tuple<int, SavedDisplay>>();
                 // Connections are made on a pool thread and waited for here; a screen that fails
                 // to connect is skipped, so DisplayDetails can have gaps in its indexes.
                 Task.Run(() =>
                 {
-                    for (int i = 0; i < cardCount; i++)
+                    for (int i = 0; i < outputCount; i++)
                     {
                         try
                         {
