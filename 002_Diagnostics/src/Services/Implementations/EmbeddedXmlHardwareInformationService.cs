@@ -120,16 +120,16 @@ namespace Diagnostics.Services.Implementations
                 return parameters.FirstOrDefault(p => p.NodeName == HardwareMonitorConfig.GetNodeName(param));
             }
 
-            var allDevices2 = _hardwareMonitorConfig.BackplaneDevices;
-            if (allDevices2 == null) return null;
+            var backplaneDevices = _hardwareMonitorConfig.BackplaneDevices;
+            if (backplaneDevices == null) return null;
 
-            var device2 = allDevices2.FirstOrDefault(dev => dev.Name == name);
-            if (device2 == null) return null;
+            var backplaneDevice = backplaneDevices.FirstOrDefault(dev => dev.Name == name);
+            if (backplaneDevice == null) return null;
 
-            List<HardwareMonitorRangeConfig> parameters2 = device2.Parameters;
-            if (parameters2 == null) return null;
+            List<HardwareMonitorRangeConfig> backplaneParameters = backplaneDevice.Parameters;
+            if (backplaneParameters == null) return null;
 
-            return parameters2.FirstOrDefault(p => p.NodeName == HardwareMonitorConfig.GetNodeName(param));
+            return backplaneParameters.FirstOrDefault(p => p.NodeName == HardwareMonitorConfig.GetNodeName(param));
         }
 
         /// <summary>
