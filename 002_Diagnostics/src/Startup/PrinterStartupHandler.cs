@@ -60,7 +60,7 @@ namespace Diagnostics.Startup
             window.Close();
 
             // make sure to dispose of everything
-            ((IDisposable)diagnosticsService).Dispose();
+            diagnosticsService.Dispose();
             // True marks that printing is finished and nothing is left open.
             return true;
         }

@@ -158,7 +158,7 @@ namespace Diagnostics.Views
             {
                 _isClosed = true;
                 _notifyIcon?.Dispose();
-                ((IDisposable)DiagnosticsService).Dispose();
+                DiagnosticsService.Dispose();
                 return;
             }
 

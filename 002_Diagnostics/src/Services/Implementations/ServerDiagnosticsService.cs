@@ -451,7 +451,7 @@ namespace Diagnostics.Services.Implementations
                     return;
 
                 if (isDisposing)
-                    ((IDisposable)_hostedDiagnosticsService).Dispose();
+                    _hostedDiagnosticsService.Dispose();
 
                 base.Dispose(isDisposing);
             }
