@@ -448,7 +448,7 @@ namespace Diagnostics.Services.Implementations
         /// <summary>
         /// Disposes managed and unmanaged resources used by this instance.
         /// </summary>
-        /// <param name="isDisposing">Whether <see cref="Disposable.Dispose()"/> was called.</param>
+        /// <param name="isDisposing">Whether <see cref="BaseDisposable.Dispose()"/> was called.</param>
         protected override void Dispose(bool isDisposing)
         {
             if (IsDisposed)
