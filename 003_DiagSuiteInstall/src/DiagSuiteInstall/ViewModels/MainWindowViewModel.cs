@@ -25,7 +25,7 @@ namespace DiagSuiteInstall.ViewModels
 		private readonly Dispatcher _dispatcher;
 		private InstallGuiState _guiState;
 		private bool _isLicenseAgreementChecked;
-		private RelayCommand _userActionButton;
+		private RelayCommand _userActionButtonCommand;
 		private bool _isCancelling;
 		private string _userActionButtonText;
 		private string _serverHost;
@@ -116,8 +116,8 @@ namespace DiagSuiteInstall.ViewModels
 		/// </value>
 		public RelayCommand UserActionButtonCommand
 		{
-			get { return _userActionButton; }
-			set { ChangeAndNotify(ref _userActionButton, value); }
+			get { return _userActionButtonCommand; }
+			set { ChangeAndNotify(ref _userActionButtonCommand, value); }
 		}
 
 		/// <summary>
