@@ -74,7 +74,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             ThrowIfInvalidConnectionInfo(connectionInfo);
 
             IConnection connection = null;
-            MitsubishiLm55P2SeriesDisplay display = null;
+            MitsubishiLm55P3SeriesDisplay display = null;
 
             try
             {
@@ -87,7 +87,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 // The async version waits the same time without blocking a thread.
                 Thread.Sleep(700);
 
-                display = new MitsubishiLm55P2SeriesDisplay(connection, _connectionManager, monitorId);
+                display = new MitsubishiLm55P3SeriesDisplay(connection, _connectionManager, monitorId);
                 Trace.WriteLine(string.Format("Connected to display {0} power state {1}", display.Model, display.PowerState));
                 // A first synchronous poll fills the power state and sensors before the display is
                 // returned, and any failure there goes through the cleanup below.
@@ -123,7 +123,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             ThrowIfInvalidConnectionInfo(connectionInfo);
 
             IConnection connection = null;
-            MitsubishiLm55P2SeriesDisplay display = null;
+            MitsubishiLm55P3SeriesDisplay display = null;
 
             try
             {
@@ -134,7 +134,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
                 await Task.Delay(700);
 
-                display = new MitsubishiLm55P2SeriesDisplay(connection, _connectionManager, monitorId);
+                display = new MitsubishiLm55P3SeriesDisplay(connection, _connectionManager, monitorId);
                 Trace.WriteLine(string.Format("Connected to display {0} power state {1}", display.Model, display.PowerState));
                 display.UpdateSensors();
 
@@ -180,7 +180,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
         /// This display class serves the LM55P3 protocol, reusing the LM55P2 message types with
         /// LM55P3 command constants.
         /// </summary>
-        private sealed class MitsubishiLm55P2SeriesDisplay : BaseDisplay, IDisplayHasManufacturer, IDisplayHasModel,
+        private sealed class MitsubishiLm55P3SeriesDisplay : BaseDisplay, IDisplayHasManufacturer, IDisplayHasModel,
             IDisplayHasSerialNumber, IDisplayHasPowerState, IDisplayHasReadOnlyPowerState,
             IDisplayHasBacklightBrightness, IDisplayHasReadOnlyBacklightBrightness, IDisplayHasBrightness,
             IDisplayHasReadOnlyBrightness, IDisplayHasContrast, IDisplayHasReadOnlyContrast, IDisplayHasReverseScan,
@@ -210,7 +210,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             private BinaryMessagingProtocol MessagingProtocol { get; set; }
 
             /// <summary>
-            /// Creates a new <see cref="MitsubishiLm55P2SeriesDisplay" /> for use.
+            /// Creates a new <see cref="MitsubishiLm55P3SeriesDisplay" /> for use.
             /// </summary>
             /// <param name="connection">The connection to use to communicate with the display.</param>
             /// <param name="connectionManager">The connection manager to use to release connections.</param>
@@ -218,7 +218,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             /// <param name="keepOpen">True to keep the connection open after disposal so that it can be reused.</param>
             /// <exception cref="ArgumentNullException">connection is null.</exception>
             /// <exception cref="ArgumentException">connection is not open.</exception>
-            public MitsubishiLm55P2SeriesDisplay(IConnection connection, IConnectionManager connectionManager, int monitorId, bool keepOpen = false)
+            public MitsubishiLm55P3SeriesDisplay(IConnection connection, IConnectionManager connectionManager, int monitorId, bool keepOpen = false)
                 : base(connection)
             {
                 // Monitor ids are accepted only from 1 to 998. The protocol's default lookup of 0
