@@ -41,11 +41,11 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
         public static byte[] ReadRemainder(byte[] reply, IConnection connection)
         {
             int length;
-            if (reply.Length < LM55P3Constants.HeaderSize || !int.TryParse(Encoding.ASCII.GetString(reply, 5, 2), NumberStyles.HexNumber, null, out length))
+            if (reply.Length < LM55Constants.HeaderSize || !int.TryParse(Encoding.ASCII.GetString(reply, 5, 2), NumberStyles.HexNumber, null, out length))
                 return reply;
 
             var frame = reply.ToList();
-            while (frame.Count < LM55P3Constants.HeaderSize + length + 2)
+            while (frame.Count < LM55Constants.HeaderSize + length + 2)
                 frame.Add(connection.ReadByte());
             return frame.ToArray();
         }

@@ -178,7 +178,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
         /// <summary>
         /// This display class serves the LM55P3 protocol, reusing the LM55P2 message types with
-        /// LM55P3 command constants.
+        /// the LM55 command constants.
         /// </summary>
         private sealed class MitsubishiLm55P3SeriesDisplay : BaseDisplay, IDisplayHasManufacturer, IDisplayHasModel,
             IDisplayHasSerialNumber, IDisplayHasPowerState, IDisplayHasReadOnlyPowerState,
@@ -333,8 +333,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 get
                 {
                     ThrowIfDisposed();
-                    return ReadModelSerialNumberCommand(LM55P3Constants.ReadModelCommand,
-                        LM55P3Constants.ReadModelCommandReply);
+                    return ReadModelSerialNumberCommand(LM55Constants.ReadModelCommand,
+                        LM55Constants.ReadModelCommandReply);
                 }
             }
 
@@ -348,8 +348,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 get
                 {
                     ThrowIfDisposed();
-                    return ReadModelSerialNumberCommand(LM55P3Constants.ReadSerialNumberCommand,
-                        LM55P3Constants.ReadSerialNumberCommandReply);
+                    return ReadModelSerialNumberCommand(LM55Constants.ReadSerialNumberCommand,
+                        LM55Constants.ReadSerialNumberCommandReply);
                 }
             }
 
@@ -422,7 +422,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     ThrowIfDisposed();
                     ThrowIfDisplayIsOff();
-                    return GetParameterPercent(LM55P3Constants.BrightnessParameter);
+                    return GetParameterPercent(LM55Constants.BrightnessParameter);
                 }
                 set
                 {
@@ -432,7 +432,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     if (value > 1 || value < 0)
                         throw new ArgumentOutOfRangeException("value");
 
-                    SetParameterPercent(LM55P3Constants.BrightnessParameter, value);
+                    SetParameterPercent(LM55Constants.BrightnessParameter, value);
                     OnPropertyChanged("Brightness");
                 }
             }
@@ -453,7 +453,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     ThrowIfDisposed();
                     ThrowIfDisplayIsOff();
-                    return GetParameterPercent(LM55P3Constants.BacklightParameter);
+                    return GetParameterPercent(LM55Constants.BacklightParameter);
                 }
                 set
                 {
@@ -463,7 +463,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     if (value > 1 || value < 0)
                         throw new ArgumentOutOfRangeException("value");
 
-                    SetParameterPercent(LM55P3Constants.BacklightParameter, value);
+                    SetParameterPercent(LM55Constants.BacklightParameter, value);
                     OnPropertyChanged("BacklightBrightness");
                 }
             }
@@ -482,7 +482,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     ThrowIfDisposed();
                     ThrowIfDisplayIsOff();
-                    return GetParameterPercent(LM55P3Constants.ContrastParameter);
+                    return GetParameterPercent(LM55Constants.ContrastParameter);
                 }
                 set
                 {
@@ -492,7 +492,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     if (value > 1 || value < 0)
                         throw new ArgumentOutOfRangeException("value");
 
-                    SetParameterPercent(LM55P3Constants.ContrastParameter, value);
+                    SetParameterPercent(LM55Constants.ContrastParameter, value);
                     OnPropertyChanged("Contrast");
                 }
             }
@@ -530,15 +530,15 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     // inversion on every change.
                     if (value == ReverseScan.On)
                     {
-                        SetParameter(LM55P3Constants.ScanInversionParameter, 2);
-                        SetParameter(LM55P3Constants.MultiAngleEnabledParameter, 2);
-                        SetParameter(LM55P3Constants.MultiAngleValueParameter, 0);
+                        SetParameter(LM55Constants.ScanInversionParameter, 2);
+                        SetParameter(LM55Constants.MultiAngleEnabledParameter, 2);
+                        SetParameter(LM55Constants.MultiAngleValueParameter, 0);
                     }
                     else if (value == ReverseScan.Off)
                     {
-                        SetParameter(LM55P3Constants.ScanInversionParameter, 1);
-                        SetParameter(LM55P3Constants.MultiAngleEnabledParameter, 1);
-                        SetParameter(LM55P3Constants.MultiAngleValueParameter, 0);
+                        SetParameter(LM55Constants.ScanInversionParameter, 1);
+                        SetParameter(LM55Constants.MultiAngleEnabledParameter, 1);
+                        SetParameter(LM55Constants.MultiAngleValueParameter, 0);
                     }
 
                     OnPropertyChanged("ReverseScan");
@@ -568,12 +568,12 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 ThrowIfDisposed();
 
                 // Restoring defaults only writes the standby mode parameter with the value 2.
-                SetParameter(LM55P3Constants.StandbyModeParameter, 2);
+                SetParameter(LM55Constants.StandbyModeParameter, 2);
             }
 
             private PowerState GetPowerState()
             {
-                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55P3Constants.GetPowerStateCommand));
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55Constants.GetPowerStateCommand));
                 var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2CommandReplyMessage;
@@ -586,7 +586,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 if (LM55P2Helpers.DecodeHex(new[] {reply.MessageBody[2], reply.MessageBody[3]}) != 0)
                     throw new ProtocolException("Request to get power state failed");
 
-                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[4], reply.MessageBody[5] }) != LM55P3Constants.GetPowerStateCommandReply)
+                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[4], reply.MessageBody[5] }) != LM55Constants.GetPowerStateCommandReply)
                     throw new ProtocolException("Request to get power state failed");
 
                 return LM55P2Helpers.DecodePowerState(LM55P2Helpers.DecodeHex(new[]
@@ -607,7 +607,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
                 var powerValue = LM55P2Helpers.EncodePowerState(powerState).ToString("X4");
 
-                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(String.Format("{0}{1}", LM55P3Constants.SetPowerStateCommand, powerValue)));
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(String.Format("{0}{1}", LM55Constants.SetPowerStateCommand, powerValue)));
                 var messageBytes = command.Encode();
 
                 if (powerState == PowerState.On)
@@ -629,7 +629,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 if (reply == null)
                     throw new ProtocolResponseException("Received an improper reponse");
 
-                var expectedMessageBody = Encoding.ASCII.GetBytes(LM55P3Constants.SetPowerStateCommand);
+                var expectedMessageBody = Encoding.ASCII.GetBytes(LM55Constants.SetPowerStateCommand);
                 // The reply echoes the command code in bytes 2 to 7, after a two-character result
                 // code. The new power state follows as four hex characters in bytes 8 to 11.
                 if (!reply.MessageBody.Skip(2).Take(6).SequenceEqual(expectedMessageBody))
@@ -715,14 +715,14 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private LM55P2StatusFlags GetSelfCheckStatus()
             {
-                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55P3Constants.GetSelfCheckStatusCommand));
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55Constants.GetSelfCheckStatusCommand));
                 var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2CommandReplyMessage;
                 if (reply == null)
                     throw new ProtocolResponseException("Received an improper reponse");
 
-                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[0], reply.MessageBody[1] }) != LM55P3Constants.GetSelfCheckStatusCommandReply)
+                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[0], reply.MessageBody[1] }) != LM55Constants.GetSelfCheckStatusCommandReply)
                     throw new ProtocolResponseException("Received an improper reponse");
 
                 var status = LM55P2StatusFlags.Normal;
@@ -752,7 +752,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             {
                 // Any request that gets a reply keeps the link busy. Brightness is used here, but
                 // it throws while the panel is not on, which the keep-alive loop then reports.
-                GetParameterPercent(LM55P3Constants.BrightnessParameter);
+                GetParameterPercent(LM55Constants.BrightnessParameter);
             }
 
             private bool IsScanInverted()
@@ -760,7 +760,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 // A raw value of 2 means inverted, matching what the setter writes for
                 // ReverseScan.On. The maximum-value check is skipped so the read works even when
                 // the parameter reports no maximum.
-                return GetParameter(LM55P3Constants.ScanInversionParameter, true).CurrentValue == 2;
+                return GetParameter(LM55Constants.ScanInversionParameter, true).CurrentValue == 2;
             }
 
             private byte[] SendMessage(byte[] message)
@@ -872,7 +872,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     // The maximum-value check is skipped here because this parameter is read for
                     // its packed raw value, not scaled as a percentage.
-                    var t = GetParameter(LM55P3Constants.TemperatureValueParameter, true);
+                    var t = GetParameter(LM55Constants.TemperatureValueParameter, true);
                     // The two temperatures arrive packed in one parameter value: the low byte is
                     // sensor 1 and the next byte is sensor 2. For example, a CurrentValue of
                     // 0x2A1E gives 30 for sensor 1 and 42 for sensor 2.

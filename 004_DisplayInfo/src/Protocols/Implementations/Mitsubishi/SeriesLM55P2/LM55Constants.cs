@@ -6,7 +6,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
     /// Parameters are pairs of two numbers, a page and a code. Command strings are ASCII hex sent
     /// in the message body, and reply codes are compared after hex decoding.
     /// </summary>
-    internal abstract class LM55P3Constants
+    internal abstract class LM55Constants
     {
         public const int HeaderSize = 7;
 
