@@ -153,7 +153,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
             private Thread _querySensorsThread;
             private readonly MitsubishiBacklightSensor _backlightSensor;
             private readonly List<MitsubishiTemperatureSensor> _temperatureSensors;
-            private readonly List<MistubishiFan> _fans;
+            private readonly List<MitsubishiFan> _fans;
             private PowerState? _lastPowerState;
 
             public MitsubishiLm55P2SeriesDisplay(IConnection connection, IConnectionManager connectionManager, int monitorId, bool keepOpen = false)
@@ -178,9 +178,9 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P2
                 for (var i = 0; i < 2; i++)
                     _temperatureSensors.Add(new MitsubishiTemperatureSensor(i, String.Format("Temperature Sensor {0}", i + 1)));
 
-                _fans = new List<MistubishiFan>();
+                _fans = new List<MitsubishiFan>();
                 for (var i = 0; i < 2; i++)
-                    _fans.Add(new MistubishiFan(i, String.Format("Fan {0}", i + 1)));
+                    _fans.Add(new MitsubishiFan(i, String.Format("Fan {0}", i + 1)));
                 _backlightSensor = new MitsubishiBacklightSensor("Backlight");
 
                 // Threads start last, after the sensor lists exist, because the sensor loop writes

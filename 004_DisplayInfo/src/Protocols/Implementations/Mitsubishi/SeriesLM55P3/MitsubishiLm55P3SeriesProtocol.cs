@@ -204,7 +204,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             private Thread _querySensorsThread;
             private readonly MitsubishiBacklightSensor _backlightSensor;
             private readonly List<MitsubishiTemperatureSensor> _temperatureSensors;
-            private readonly List<MistubishiFan> _fans;
+            private readonly List<MitsubishiFan> _fans;
             private PowerState? _lastPowerState;
 
             private BinaryMessagingProtocol MessagingProtocol { get; set; }
@@ -245,10 +245,10 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _temperatureSensors.Add(new MitsubishiTemperatureSensor(i, string.Format("Temperature Sensor {0}", i + 1)));
                 }
 
-                _fans = new List<MistubishiFan>();
+                _fans = new List<MitsubishiFan>();
                 for (var i = 0; i < 2; ++i)
                 {
-                    _fans.Add(new MistubishiFan(i, string.Format("Fan {0}", i + 1)));
+                    _fans.Add(new MitsubishiFan(i, string.Format("Fan {0}", i + 1)));
                 }
 
                 _backlightSensor = new MitsubishiBacklightSensor("Backlight");
