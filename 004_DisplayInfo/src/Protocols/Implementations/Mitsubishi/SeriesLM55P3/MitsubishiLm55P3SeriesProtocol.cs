@@ -644,8 +644,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private LM55P2GetParameterReplyMessage GetParameter(Tuple<int, int> parameter, bool ignoreMaxValue = false)
             {
-                var c = new LM55GetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2);
-                var messageBytes = c.Encode();
+                var command = new LM55GetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2);
+                var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2GetParameterReplyMessage;
                 if (reply == null)
@@ -675,8 +675,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private void SetParameter(Tuple<int, int> parameter, int value)
             {
-                var c = new LM55P2SetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2, value);
-                var messageBytes = c.Encode();
+                var command = new LM55P2SetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2, value);
+                var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2SetParameterReplyMessage;
                 if (reply == null)
@@ -698,8 +698,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private string ReadModelSerialNumberCommand(string commandCode, string replyCommandCode)
             {
-                var c = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(commandCode));
-                var messageBytes = c.Encode();
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(commandCode));
+                var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2CommandReplyMessage;
                 if (reply == null)
@@ -872,12 +872,12 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     // The maximum-value check is skipped here because this parameter is read for
                     // its packed raw value, not scaled as a percentage.
-                    var t = GetParameter(LM55Constants.TemperatureValueParameter, true);
+                    var reply = GetParameter(LM55Constants.TemperatureValueParameter, true);
                     // The two temperatures arrive packed in one parameter value: the low byte is
                     // sensor 1 and the next byte is sensor 2. For example, a CurrentValue of
                     // 0x2A1E gives 30 for sensor 1 and 42 for sensor 2.
-                    _temperatureSensors[0].UpdateValue(t.CurrentValue & 0xFF);
-                    _temperatureSensors[1].UpdateValue((t.CurrentValue >> 8) & 0xFF);
+                    _temperatureSensors[0].UpdateValue(reply.CurrentValue & 0xFF);
+                    _temperatureSensors[1].UpdateValue((reply.CurrentValue >> 8) & 0xFF);
                 }
                 else
                 {
@@ -887,8 +887,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _temperatureSensors[1].UpdateValue();
                 }
 
-                var x = GetSelfCheckStatus();
-                if (x.HasFlag(LM55P2StatusFlags.Fan1))
+                var status = GetSelfCheckStatus();
+                if (status.HasFlag(LM55P2StatusFlags.Fan1))
                 {
                     _fans[0].IsSpinning = false;
                     _fans[0].AlarmState = AlarmState.Warning;
@@ -899,7 +899,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _fans[0].AlarmState = AlarmState.Safe;
                 }
 
-                if (x.HasFlag(LM55P2StatusFlags.Fan2))
+                if (status.HasFlag(LM55P2StatusFlags.Fan2))
                 {
                     _fans[1].IsSpinning = false;
                     _fans[1].AlarmState = AlarmState.Warning;
@@ -910,7 +910,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _fans[1].AlarmState = AlarmState.Safe;
                 }
 
-                if (x.HasFlag(LM55P2StatusFlags.Backlight))
+                if (status.HasFlag(LM55P2StatusFlags.Backlight))
                 {
                     _backlightSensor.IsIlluminated = false;
                     _backlightSensor.AlarmState = AlarmState.Danger;
