@@ -349,7 +349,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
 
             private readonly int _displayId;
 
-            private readonly BinaryMessagingProtocol _rawConnection;
+            private readonly BinaryMessagingProtocol _messagingProtocol;
 
             private readonly List<SamsungMdcTemperatureSensor> _temperatureSensors;
 
@@ -400,7 +400,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                 }
 
                 _displayId = displayId;
-                _rawConnection = new BinaryMessagingProtocol(RawConnection, connectionManager, null, keepOpen);
+                _messagingProtocol = new BinaryMessagingProtocol(RawConnection, connectionManager, null, keepOpen);
 
                 _temperatureSensors = new List<SamsungMdcTemperatureSensor>
                 {
@@ -506,7 +506,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
 
                     // While disconnected, this reports Off, or StartingUp while a wake-on-LAN
                     // attempt is in progress. It never touches the link.
-                    if (!_rawConnection.Connection.IsConnected)
+                    if (!_messagingProtocol.Connection.IsConnected)
                     {
                         return _sendingWakeOnLan ? PowerState.StartingUp : PowerState.Off;
                     }
@@ -615,7 +615,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
 
                                             try
                                             {
-                                                await _rawConnection.Connection.ConnectAsync();
+                                                await _messagingProtocol.Connection.ConnectAsync();
                                                 return;
                                             }
                                             catch
@@ -978,7 +978,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                 {
                     // The lock keeps the poll thread and callers from interleaving writes and
                     // reads on the shared link.
-                    return _rawConnection.SendMessage(messageBytes, 0, false);
+                    return _messagingProtocol.SendMessage(messageBytes, 0, false);
                 }
             }
 
@@ -1095,7 +1095,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
 
                     lock (_syncRoot)
                     {
-                        _rawConnection.Dispose();
+                        _messagingProtocol.Dispose();
                     }
 
                     // Base class handles disposing the connection
