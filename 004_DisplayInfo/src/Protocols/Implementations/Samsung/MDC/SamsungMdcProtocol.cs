@@ -488,13 +488,13 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                     ThrowIfDisposed();
                     ThrowIfDisplayIsOff();
 
-                    var nameBytes =
+                    var serialNumberBytes =
                         ProcessMessage(CommandSerialNumber, new byte[0])
                             .Take(MaxSerialNumberLength)
                             .Where(b => b != 0)
                             .ToArray();
 
-                    return Encoding.ASCII.GetString(nameBytes);
+                    return Encoding.ASCII.GetString(serialNumberBytes);
                 }
             }
 
@@ -764,7 +764,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
 
                     return
                         ProcessMessage(CommandContrast, new byte[0])
-                            .Execute(brightness => SamsungHelpers.ToLinearContrast(brightness));
+                            .Execute(contrast => SamsungHelpers.ToLinearContrast(contrast));
                 }
 
                 set
@@ -780,7 +780,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                     ProcessMessage(
                             CommandContrast,
                             new[] {(byte) SamsungHelpers.FromLinearContrast(value)})
-                        .Execute(brightness => SamsungHelpers.ToLinearContrast(brightness));
+                        .Execute(contrast => SamsungHelpers.ToLinearContrast(contrast));
 
                     OnPropertyChanged("Contrast");
                 }
