@@ -1009,7 +1009,7 @@ namespace DisplayInfo.Protocols.Implementations.Samsung.MDC
                 var checksummedBytes =
                     messageBytes.Skip(1).Take(HeaderLength - 1 + data.Length).ToArray();
                 messageBytes[data.Length + HeaderLength] =
-                    (byte) SamsungHelpers.ComputeChecksum(checksummedBytes);
+                    SamsungHelpers.ComputeChecksum(checksummedBytes);
 
                 return messageBytes;
             }
