@@ -13,8 +13,7 @@ namespace DisplayInfo.Protocols.Implementations.LG {
 
 		public void SetOffTimeSchedule(bool isOffTimeScheduleEnabled) {
 			// Sent as "1" or "0", since SetProperty writes hex.
-			int enabled = (isOffTimeScheduleEnabled) ? 1 : 0;
-			SetProperty(enabled);
+			SetProperty((isOffTimeScheduleEnabled) ? 1 : 0);
 		}
 	}
 }

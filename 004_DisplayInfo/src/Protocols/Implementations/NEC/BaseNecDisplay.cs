@@ -180,8 +180,7 @@ namespace DisplayInfo.Protocols.Implementations.NEC
             // ETX. Replies are checked over the same span.
             sb.Append(CalcXORChecksum(sb.ToString().Substring(1)));
             sb.Append(dividerChar);
-            var message = sb.ToString();
-            return message;
+            return sb.ToString();
         }
 
         internal static void ThrowIfInvalidReturnMessage(string message)
