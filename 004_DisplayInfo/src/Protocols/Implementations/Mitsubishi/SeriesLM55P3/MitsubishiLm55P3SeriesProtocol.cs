@@ -74,7 +74,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             ThrowIfInvalidConnectionInfo(connectionInfo);
 
             IConnection connection = null;
-            MitsubishiLm55P2SeriesDisplay display = null;
+            MitsubishiLm55P3SeriesDisplay display = null;
 
             try
             {
@@ -87,7 +87,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 // The async version waits the same time without blocking a thread.
                 Thread.Sleep(700);
 
-                display = new MitsubishiLm55P2SeriesDisplay(connection, _connectionManager, monitorId);
+                display = new MitsubishiLm55P3SeriesDisplay(connection, _connectionManager, monitorId);
                 Trace.WriteLine(string.Format("Connected to display {0} power state {1}", display.Model, display.PowerState));
                 // A first synchronous poll fills the power state and sensors before the display is
                 // returned, and any failure there goes through the cleanup below.
@@ -123,7 +123,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             ThrowIfInvalidConnectionInfo(connectionInfo);
 
             IConnection connection = null;
-            MitsubishiLm55P2SeriesDisplay display = null;
+            MitsubishiLm55P3SeriesDisplay display = null;
 
             try
             {
@@ -134,7 +134,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
                 await Task.Delay(700);
 
-                display = new MitsubishiLm55P2SeriesDisplay(connection, _connectionManager, monitorId);
+                display = new MitsubishiLm55P3SeriesDisplay(connection, _connectionManager, monitorId);
                 Trace.WriteLine(string.Format("Connected to display {0} power state {1}", display.Model, display.PowerState));
                 display.UpdateSensors();
 
@@ -178,9 +178,9 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
         /// <summary>
         /// This display class serves the LM55P3 protocol, reusing the LM55P2 message types with
-        /// LM55P3 command constants.
+        /// the LM55 command constants.
         /// </summary>
-        private sealed class MitsubishiLm55P2SeriesDisplay : BaseDisplay, IDisplayHasManufacturer, IDisplayHasModel,
+        private sealed class MitsubishiLm55P3SeriesDisplay : BaseDisplay, IDisplayHasManufacturer, IDisplayHasModel,
             IDisplayHasSerialNumber, IDisplayHasPowerState, IDisplayHasReadOnlyPowerState,
             IDisplayHasBacklightBrightness, IDisplayHasReadOnlyBacklightBrightness, IDisplayHasBrightness,
             IDisplayHasReadOnlyBrightness, IDisplayHasContrast, IDisplayHasReadOnlyContrast, IDisplayHasReverseScan,
@@ -204,13 +204,13 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             private Thread _querySensorsThread;
             private readonly MitsubishiBacklightSensor _backlightSensor;
             private readonly List<MitsubishiTemperatureSensor> _temperatureSensors;
-            private readonly List<MistubishiFan> _fans;
+            private readonly List<MitsubishiFan> _fans;
             private PowerState? _lastPowerState;
 
             private BinaryMessagingProtocol MessagingProtocol { get; set; }
 
             /// <summary>
-            /// Creates a new <see cref="MitsubishiLm55P2SeriesDisplay" /> for use.
+            /// Creates a new <see cref="MitsubishiLm55P3SeriesDisplay" /> for use.
             /// </summary>
             /// <param name="connection">The connection to use to communicate with the display.</param>
             /// <param name="connectionManager">The connection manager to use to release connections.</param>
@@ -218,7 +218,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             /// <param name="keepOpen">True to keep the connection open after disposal so that it can be reused.</param>
             /// <exception cref="ArgumentNullException">connection is null.</exception>
             /// <exception cref="ArgumentException">connection is not open.</exception>
-            public MitsubishiLm55P2SeriesDisplay(IConnection connection, IConnectionManager connectionManager, int monitorId, bool keepOpen = false)
+            public MitsubishiLm55P3SeriesDisplay(IConnection connection, IConnectionManager connectionManager, int monitorId, bool keepOpen = false)
                 : base(connection)
             {
                 // Monitor ids are accepted only from 1 to 998. The protocol's default lookup of 0
@@ -245,10 +245,10 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _temperatureSensors.Add(new MitsubishiTemperatureSensor(i, string.Format("Temperature Sensor {0}", i + 1)));
                 }
 
-                _fans = new List<MistubishiFan>();
+                _fans = new List<MitsubishiFan>();
                 for (var i = 0; i < 2; ++i)
                 {
-                    _fans.Add(new MistubishiFan(i, string.Format("Fan {0}", i + 1)));
+                    _fans.Add(new MitsubishiFan(i, string.Format("Fan {0}", i + 1)));
                 }
 
                 _backlightSensor = new MitsubishiBacklightSensor("Backlight");
@@ -333,8 +333,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 get
                 {
                     ThrowIfDisposed();
-                    return ReadModelSerialNumberCommand(LM55P3Constants.ReadModelCommand,
-                        LM55P3Constants.ReadModelCommandReply);
+                    return ReadModelSerialNumberCommand(LM55Constants.ReadModelCommand,
+                        LM55Constants.ReadModelCommandReply);
                 }
             }
 
@@ -348,8 +348,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 get
                 {
                     ThrowIfDisposed();
-                    return ReadModelSerialNumberCommand(LM55P3Constants.ReadSerialNumberCommand,
-                        LM55P3Constants.ReadSerialNumberCommandReply);
+                    return ReadModelSerialNumberCommand(LM55Constants.ReadSerialNumberCommand,
+                        LM55Constants.ReadSerialNumberCommandReply);
                 }
             }
 
@@ -422,7 +422,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     ThrowIfDisposed();
                     ThrowIfDisplayIsOff();
-                    return GetParameterPercent(LM55P3Constants.BrightnessParameter);
+                    return GetParameterPercent(LM55Constants.BrightnessParameter);
                 }
                 set
                 {
@@ -432,7 +432,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     if (value > 1 || value < 0)
                         throw new ArgumentOutOfRangeException("value");
 
-                    SetParameterPercent(LM55P3Constants.BrightnessParameter, value);
+                    SetParameterPercent(LM55Constants.BrightnessParameter, value);
                     OnPropertyChanged("Brightness");
                 }
             }
@@ -453,7 +453,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     ThrowIfDisposed();
                     ThrowIfDisplayIsOff();
-                    return GetParameterPercent(LM55P3Constants.BacklightParameter);
+                    return GetParameterPercent(LM55Constants.BacklightParameter);
                 }
                 set
                 {
@@ -463,7 +463,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     if (value > 1 || value < 0)
                         throw new ArgumentOutOfRangeException("value");
 
-                    SetParameterPercent(LM55P3Constants.BacklightParameter, value);
+                    SetParameterPercent(LM55Constants.BacklightParameter, value);
                     OnPropertyChanged("BacklightBrightness");
                 }
             }
@@ -482,7 +482,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     ThrowIfDisposed();
                     ThrowIfDisplayIsOff();
-                    return GetParameterPercent(LM55P3Constants.ContrastParameter);
+                    return GetParameterPercent(LM55Constants.ContrastParameter);
                 }
                 set
                 {
@@ -492,7 +492,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     if (value > 1 || value < 0)
                         throw new ArgumentOutOfRangeException("value");
 
-                    SetParameterPercent(LM55P3Constants.ContrastParameter, value);
+                    SetParameterPercent(LM55Constants.ContrastParameter, value);
                     OnPropertyChanged("Contrast");
                 }
             }
@@ -530,15 +530,15 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     // inversion on every change.
                     if (value == ReverseScan.On)
                     {
-                        SetParameter(LM55P3Constants.ScanInversionParameter, 2);
-                        SetParameter(LM55P3Constants.MultiAngleEnabledParameter, 2);
-                        SetParameter(LM55P3Constants.MultiAngleValueParameter, 0);
+                        SetParameter(LM55Constants.ScanInversionParameter, 2);
+                        SetParameter(LM55Constants.MultiAngleEnabledParameter, 2);
+                        SetParameter(LM55Constants.MultiAngleValueParameter, 0);
                     }
                     else if (value == ReverseScan.Off)
                     {
-                        SetParameter(LM55P3Constants.ScanInversionParameter, 1);
-                        SetParameter(LM55P3Constants.MultiAngleEnabledParameter, 1);
-                        SetParameter(LM55P3Constants.MultiAngleValueParameter, 0);
+                        SetParameter(LM55Constants.ScanInversionParameter, 1);
+                        SetParameter(LM55Constants.MultiAngleEnabledParameter, 1);
+                        SetParameter(LM55Constants.MultiAngleValueParameter, 0);
                     }
 
                     OnPropertyChanged("ReverseScan");
@@ -568,12 +568,12 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 ThrowIfDisposed();
 
                 // Restoring defaults only writes the standby mode parameter with the value 2.
-                SetParameter(LM55P3Constants.StandbyModeParameter, 2);
+                SetParameter(LM55Constants.StandbyModeParameter, 2);
             }
 
             private PowerState GetPowerState()
             {
-                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55P3Constants.GetPowerStateCommand));
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55Constants.GetPowerStateCommand));
                 var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2CommandReplyMessage;
@@ -586,7 +586,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 if (LM55P2Helpers.DecodeHex(new[] {reply.MessageBody[2], reply.MessageBody[3]}) != 0)
                     throw new ProtocolException("Request to get power state failed");
 
-                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[4], reply.MessageBody[5] }) != LM55P3Constants.GetPowerStateCommandReply)
+                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[4], reply.MessageBody[5] }) != LM55Constants.GetPowerStateCommandReply)
                     throw new ProtocolException("Request to get power state failed");
 
                 return LM55P2Helpers.DecodePowerState(LM55P2Helpers.DecodeHex(new[]
@@ -607,7 +607,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
                 var powerValue = LM55P2Helpers.EncodePowerState(powerState).ToString("X4");
 
-                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(String.Format("{0}{1}", LM55P3Constants.SetPowerStateCommand, powerValue)));
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(String.Format("{0}{1}", LM55Constants.SetPowerStateCommand, powerValue)));
                 var messageBytes = command.Encode();
 
                 if (powerState == PowerState.On)
@@ -629,7 +629,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 if (reply == null)
                     throw new ProtocolResponseException("Received an improper reponse");
 
-                var expectedMessageBody = Encoding.ASCII.GetBytes(LM55P3Constants.SetPowerStateCommand);
+                var expectedMessageBody = Encoding.ASCII.GetBytes(LM55Constants.SetPowerStateCommand);
                 // The reply echoes the command code in bytes 2 to 7, after a two-character result
                 // code. The new power state follows as four hex characters in bytes 8 to 11.
                 if (!reply.MessageBody.Skip(2).Take(6).SequenceEqual(expectedMessageBody))
@@ -644,8 +644,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private LM55P2GetParameterReplyMessage GetParameter(Tuple<int, int> parameter, bool ignoreMaxValue = false)
             {
-                var c = new LM55GetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2);
-                var messageBytes = c.Encode();
+                var command = new LM55GetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2);
+                var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2GetParameterReplyMessage;
                 if (reply == null)
@@ -675,8 +675,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private void SetParameter(Tuple<int, int> parameter, int value)
             {
-                var c = new LM55P2SetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2, value);
-                var messageBytes = c.Encode();
+                var command = new LM55P2SetParameterMessage(_monitorId, 0, parameter.Item1, parameter.Item2, value);
+                var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2SetParameterReplyMessage;
                 if (reply == null)
@@ -698,8 +698,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private string ReadModelSerialNumberCommand(string commandCode, string replyCommandCode)
             {
-                var c = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(commandCode));
-                var messageBytes = c.Encode();
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(commandCode));
+                var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2CommandReplyMessage;
                 if (reply == null)
@@ -715,14 +715,14 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
 
             private LM55P2StatusFlags GetSelfCheckStatus()
             {
-                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55P3Constants.GetSelfCheckStatusCommand));
+                var command = new LM55P2CommandMessage(_monitorId, 0, Encoding.ASCII.GetBytes(LM55Constants.GetSelfCheckStatusCommand));
                 var messageBytes = command.Encode();
 
                 var reply = LM55P2Message.Decode(SendMessage(messageBytes)) as LM55P2CommandReplyMessage;
                 if (reply == null)
                     throw new ProtocolResponseException("Received an improper reponse");
 
-                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[0], reply.MessageBody[1] }) != LM55P3Constants.GetSelfCheckStatusCommandReply)
+                if (LM55P2Helpers.DecodeHex(new[] { reply.MessageBody[0], reply.MessageBody[1] }) != LM55Constants.GetSelfCheckStatusCommandReply)
                     throw new ProtocolResponseException("Received an improper reponse");
 
                 var status = LM55P2StatusFlags.Normal;
@@ -752,7 +752,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
             {
                 // Any request that gets a reply keeps the link busy. Brightness is used here, but
                 // it throws while the panel is not on, which the keep-alive loop then reports.
-                GetParameterPercent(LM55P3Constants.BrightnessParameter);
+                GetParameterPercent(LM55Constants.BrightnessParameter);
             }
 
             private bool IsScanInverted()
@@ -760,7 +760,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 // A raw value of 2 means inverted, matching what the setter writes for
                 // ReverseScan.On. The maximum-value check is skipped so the read works even when
                 // the parameter reports no maximum.
-                return GetParameter(LM55P3Constants.ScanInversionParameter, true).CurrentValue == 2;
+                return GetParameter(LM55Constants.ScanInversionParameter, true).CurrentValue == 2;
             }
 
             private byte[] SendMessage(byte[] message)
@@ -872,12 +872,12 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                 {
                     // The maximum-value check is skipped here because this parameter is read for
                     // its packed raw value, not scaled as a percentage.
-                    var t = GetParameter(LM55P3Constants.TemperatureValueParameter, true);
+                    var reply = GetParameter(LM55Constants.TemperatureValueParameter, true);
                     // The two temperatures arrive packed in one parameter value: the low byte is
                     // sensor 1 and the next byte is sensor 2. For example, a CurrentValue of
                     // 0x2A1E gives 30 for sensor 1 and 42 for sensor 2.
-                    _temperatureSensors[0].UpdateValue(t.CurrentValue & 0xFF);
-                    _temperatureSensors[1].UpdateValue((t.CurrentValue >> 8) & 0xFF);
+                    _temperatureSensors[0].UpdateValue(reply.CurrentValue & 0xFF);
+                    _temperatureSensors[1].UpdateValue((reply.CurrentValue >> 8) & 0xFF);
                 }
                 else
                 {
@@ -887,8 +887,8 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _temperatureSensors[1].UpdateValue();
                 }
 
-                var x = GetSelfCheckStatus();
-                if (x.HasFlag(LM55P2StatusFlags.Fan1))
+                var status = GetSelfCheckStatus();
+                if (status.HasFlag(LM55P2StatusFlags.Fan1))
                 {
                     _fans[0].IsSpinning = false;
                     _fans[0].AlarmState = AlarmState.Warning;
@@ -899,7 +899,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _fans[0].AlarmState = AlarmState.Safe;
                 }
 
-                if (x.HasFlag(LM55P2StatusFlags.Fan2))
+                if (status.HasFlag(LM55P2StatusFlags.Fan2))
                 {
                     _fans[1].IsSpinning = false;
                     _fans[1].AlarmState = AlarmState.Warning;
@@ -910,7 +910,7 @@ namespace DisplayInfo.Protocols.Implementations.Mitsubishi.SeriesLM55P3
                     _fans[1].AlarmState = AlarmState.Safe;
                 }
 
-                if (x.HasFlag(LM55P2StatusFlags.Backlight))
+                if (status.HasFlag(LM55P2StatusFlags.Backlight))
                 {
                     _backlightSensor.IsIlluminated = false;
                     _backlightSensor.AlarmState = AlarmState.Danger;
