@@ -245,14 +245,14 @@ namespace DisplayInfo.Controls
       // For example, "Translations_de" is read from the resource
       // "DisplayInfo.Controls.Translations.Translations_de.xml". A null stream means the resource
       // does not exist.
-      using (var stringReader = Assembly.GetExecutingAssembly().GetManifestResourceStream("DisplayInfo.Controls.Translations." + name + ".xml"))
+      using (var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("DisplayInfo.Controls.Translations." + name + ".xml"))
       {
-        if (stringReader == null)
+        if (resourceStream == null)
         {
           return false;
         }
 
-        using (var streamReader = new StreamReader(stringReader))
+        using (var streamReader = new StreamReader(resourceStream))
         {
           var document = XDocument.Parse(streamReader.ReadToEnd());
 
