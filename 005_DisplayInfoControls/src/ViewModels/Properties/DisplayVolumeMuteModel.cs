@@ -9,7 +9,7 @@ namespace DisplayInfo.Controls.ViewModels.Properties
     [DisplayPropertyViewModel(typeof(IDisplayHasReadOnlyVolumeMute), typeof(IDisplayHasVolumeMute))]
     public sealed class DisplayVolumeMuteModel : DisplayPropertyViewModel<bool>
     {
-        private readonly IDisplayHasVolumeMute _displayHasVolume;
+        private readonly IDisplayHasVolumeMute _displayHasVolumeMute;
         private readonly IDisplayHasReadOnlyVolumeMute _displayHasReadOnlyVolumeMute;
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace DisplayInfo.Controls.ViewModels.Properties
 
             // Both fields point to the same display; reads go through the read-only one and writes
             // through the writable one.
-            _displayHasVolume = display;
+            _displayHasVolumeMute = display;
             _displayHasReadOnlyVolumeMute = display;
         }
 
@@ -38,19 +38,19 @@ namespace DisplayInfo.Controls.ViewModels.Properties
             if (display == null)
                 throw new ArgumentNullException("display");
 
-            // _displayHasVolume stays null here, so IsReadOnly is true.
+            // _displayHasVolumeMute stays null here, so IsReadOnly is true.
             _displayHasReadOnlyVolumeMute = display;
         }
 
-        public override bool IsReadOnly => _displayHasVolume == null;
+        public override bool IsReadOnly => _displayHasVolumeMute == null;
 
         public override void DisplayPropertyChanged(string propertyName)
         {
             if (IsAutoUpdate)
             {
-                // The name is taken from _displayHasVolume only for nameof, which is evaluated at
+                // The name is taken from _displayHasVolumeMute only for nameof, which is evaluated at
                 // compile time, so it works even when that field is null.
-                if (propertyName == null || propertyName == nameof(_displayHasVolume.IsVolumeMuted))
+                if (propertyName == null || propertyName == nameof(_displayHasVolumeMute.IsVolumeMuted))
                 {
                     ReadFromDisplayInternal();
                 }
@@ -69,8 +69,8 @@ namespace DisplayInfo.Controls.ViewModels.Properties
         {
             // The display is written only when its mute state differs, so no redundant command is
             // sent.
-            if (_displayHasVolume.IsVolumeMuted != Value)
-                _displayHasVolume.IsVolumeMuted = Value;
+            if (_displayHasVolumeMute.IsVolumeMuted != Value)
+                _displayHasVolumeMute.IsVolumeMuted = Value;
         }
     }
 }
