@@ -407,15 +407,15 @@ namespace DisplayInfo.Controls.ViewModels
                 new[] { interfaceType, typeof(Action<DisplayPropertyViewModel>), typeof(Action<PowerState>) });
             ConstructorInfo alternativeConstructor = viewModelType.GetConstructor(
                 new[] { interfaceType, typeof(Action<DisplayPropertyViewModel>) });
-            ConstructorInfo alternativeConstructor2 = viewModelType.GetConstructor(
+            ConstructorInfo instanceTypeConstructor = viewModelType.GetConstructor(
                 new[] { instance.GetType(), typeof(Action<DisplayPropertyViewModel>) });
             if (constructor != null)
                 viewModel =
                     (DisplayPropertyViewModel)constructor.Invoke(new[] { instance, new Action<DisplayPropertyViewModel>(DisplayPropertyChanged), (Action<PowerState>)PowerStateChanged });
             else if (alternativeConstructor != null)
                 viewModel = (DisplayPropertyViewModel)alternativeConstructor.Invoke(new[] { instance, new Action<DisplayPropertyViewModel>(DisplayPropertyChanged) });
-            else if (alternativeConstructor2 != null)
-                viewModel = (DisplayPropertyViewModel)alternativeConstructor2.Invoke(new[] { instance, new Action<DisplayPropertyViewModel>(DisplayPropertyChanged) });
+            else if (instanceTypeConstructor != null)
+                viewModel = (DisplayPropertyViewModel)instanceTypeConstructor.Invoke(new[] { instance, new Action<DisplayPropertyViewModel>(DisplayPropertyChanged) });
             // IsAutoUpdate is set after construction, so a constructor sees its default value.
             if (viewModel != null)
                 viewModel.IsAutoUpdate = autoUpdate;
