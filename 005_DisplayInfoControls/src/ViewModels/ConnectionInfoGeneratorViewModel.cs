@@ -34,7 +34,7 @@ namespace DisplayInfo.Controls.ViewModels
             _infoType = ConnectionInfoType.TcpIp;
 
             _tcpHost = "192.168.100.39";
-            _tcpPort = (ushort)15102;
+            _tcpPort = 15102;
 
             _serialPortName = SerialPortNames.FirstOrDefault();
             _serialBaudRate = 9600;
@@ -173,7 +173,7 @@ namespace DisplayInfo.Controls.ViewModels
             if (string.IsNullOrEmpty(_tcpHost))
                 return null;
 
-            return new TcpDisplayConnectionInfo(_tcpHost, (int)_tcpPort, null);
+            return new TcpDisplayConnectionInfo(_tcpHost, _tcpPort, null);
         }
         #endregion
 

@@ -37,7 +37,7 @@ namespace DisplayInfo.Controls.ViewModels
             this._value = connectionArgument.Type.IsNumericType() ?
                 this.Type.GetDefaultValue() :
                 (connectionArgument.Type == typeof(string)) ?
-                (object)string.Empty :
+                string.Empty :
                 this.Type.GetDefaultValue();
 
             this.EditorControl = BuildControl(this.Type);

@@ -137,8 +137,7 @@ namespace DisplayInfo.Controls.ViewModels.Properties
             CurrentTemperature = sensor.CurrentTemperature;
             MaximumTemperature = sensor.MaximumTemperature;
             MinimumTemperature = sensor.MinimumTemperature;
-            // AlarmState is read through ISensor, not ITemperatureSensor.
-            AlarmState = ((ISensor)sensor).AlarmState;
+            AlarmState = sensor.AlarmState;
         }
     }
 }
