@@ -315,14 +315,12 @@ namespace DisplayInfo.Controls
     /// </summary>
     private static List<EnablePropertyInterface> GetDefaultPropertiesList()
     {
-      var defaultList = new List<EnablePropertyInterface>
+      return new List<EnablePropertyInterface>
             {
                 new EnablePropertyInterface(typeof(IDisplayHasManufacturer)),
                 new EnablePropertyInterface(typeof(IDisplayHasModel)),
                 new EnablePropertyInterface(typeof(IDisplayHasSerialNumber))
             };
-
-      return defaultList;
     }
 
     /// <summary>

@@ -61,9 +61,7 @@ namespace DisplayInfo.Controls.ViewModels.Properties
             {
                 // A HasValue property is derived from its nullable field, so it gets its own
                 // notification whenever the field changes.
-                bool changed = ChangeAndNotify(ref _currentTemperature, value);
-
-                if(changed)
+                if (ChangeAndNotify(ref _currentTemperature, value))
                     OnNamedPropertyChanged(nameof(CurrentTemperatureHasValue));
             }
         }
@@ -83,9 +81,7 @@ namespace DisplayInfo.Controls.ViewModels.Properties
 
             private set
             {
-                bool changed = ChangeAndNotify(ref _maximumTemperature, value);
-
-                if (changed)
+                if (ChangeAndNotify(ref _maximumTemperature, value))
                     OnNamedPropertyChanged(nameof(MaximumTemperatureHasValue));
             }
         }
@@ -105,9 +101,7 @@ namespace DisplayInfo.Controls.ViewModels.Properties
 
             private set
             {
-                var changed = ChangeAndNotify(ref _minimumTemperature, value);
-
-                if(changed)
+                if (ChangeAndNotify(ref _minimumTemperature, value))
                     OnNamedPropertyChanged(nameof(MinimumTemperatureHasValue));
             }
         }

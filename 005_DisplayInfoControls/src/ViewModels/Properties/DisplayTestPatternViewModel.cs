@@ -81,9 +81,7 @@ namespace DisplayInfo.Controls.ViewModels.Properties
             {
                 // The callback fires only on a real change, but IsUsingTestPattern is raised
                 // either way.
-                bool changed = ChangeAndNotify(ref _currentTestPattern, value);
-
-                if (changed)
+                if (ChangeAndNotify(ref _currentTestPattern, value))
                 {
                     InvokePropertyChangedCallback();
                 }
