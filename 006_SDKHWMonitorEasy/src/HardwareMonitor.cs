@@ -116,9 +116,9 @@ namespace SDK.HWMonitorEasy
 				GPUs.Add(new HardwareMonitorGPU(this, HWMonitorAPI, gpuId, paramFactory));
 			}
 
-			for (int squidId = 0; squidId < numSqxs; squidId++)
+			for (int sqxId = 0; sqxId < numSqxs; sqxId++)
 			{
-				SQX.Add(new HardwareMonitorSQX(this, HWMonitorAPI, squidId, paramFactory));
+				SQX.Add(new HardwareMonitorSQX(this, HWMonitorAPI, sqxId, paramFactory));
 			}
 
 			for (int visionId = 0; visionId < numVisions; visionId++)
