@@ -1,3 +1,4 @@
+// Stand-in for the device SDK's argument checks (SDK.Shared.ValueGuards): the one check the hardware monitor calls.
 using System;
 
 namespace SDK.Shared
@@ -5,7 +6,7 @@ namespace SDK.Shared
 	/// <summary>
 	/// Argument checks.
 	/// </summary>
-	internal static class ValueGuards
+	public static class ValueGuards
 	{
 		/// <summary>
 		/// Throws <see cref="ArgumentNullException" /> when <paramref name="value" /> is null.
